@@ -24,7 +24,7 @@ public static class RuleConfigPaths
             // directory, and both branches are normalized by GetFullPath.
             return Path.IsPathRooted(configuredPath)
                 ? Path.GetFullPath(configuredPath)
-                : Path.GetFullPath(Path.Combine(ConfigPathDefaults.Resolve(null), configuredPath));
+                : Path.GetFullPath(Path.Combine(storagePathService.GetConfigRootPath(), configuredPath));
         }
 
         return storagePathService.GetJsonFilePath(defaultRelativeSegments);

@@ -57,10 +57,9 @@ public static class MonitorReactionLevels
     public static AlarmLevel MapDecisionToAlarmLevel(SafetyDecision decision) => decision switch
     {
         SafetyDecision.Allowed => AlarmLevel.Info,
-        SafetyDecision.BlockedByMaintenanceMode => AlarmLevel.Info,
-        SafetyDecision.BlockedByCollection => AlarmLevel.Warning,
-        SafetyDecision.BlockedByMotionHazard => AlarmLevel.Error,
-        SafetyDecision.EstopLatched => AlarmLevel.Emergency,
+        SafetyDecision.Blocked => AlarmLevel.Warning,
+        SafetyDecision.BlockedAndStop => AlarmLevel.Error,
+        SafetyDecision.BlockedAndEmergencyStop => AlarmLevel.Fatal,
         _ => AlarmLevel.Info
     };
 }

@@ -113,7 +113,7 @@ public static class MonitorRuleCatalogValidator
                 {
                     // Min equal to Max is allowed and describes a single point.
                     if (condition.Min > condition.Max)
-                        issues.Add(Error(ruleId, "ConditionRangeInvalid", $"条件 '{cid}' 区间下界大于上界（Min &gt; Max）。"));
+                        issues.Add(Error(ruleId, "ConditionRangeInvalid", $"条件 '{cid}' 区间下界大于上界（Min > Max）。"));
                 }
                 else if (condition.Operator == ComparisonOperator.Unknown)
                     issues.Add(Error(ruleId, "ConditionOperatorUnknown", $"条件 '{cid}' 比较运算符无效（Unknown）。"));

@@ -121,7 +121,7 @@ public sealed class SafetyReaction
     /// <summary>
     /// This default maps to AlarmLevel.Warning via MapDecisionToAlarmLevel.
     /// </summary>
-    public SafetyDecision Decision { get; set; } = SafetyDecision.BlockedByCollection;
+    public SafetyDecision Decision { get; set; } = SafetyDecision.Blocked;
     public string Message { get; set; } = string.Empty;
 }
 

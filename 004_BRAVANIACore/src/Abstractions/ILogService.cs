@@ -1,0 +1,15 @@
+namespace BRAVANIA.Core.Abstractions;
+
+/// <summary>
+/// 日志服务接口。
+/// </summary>
+public interface ILogService
+{
+    void Debug(string message);
+
+    void Info(string message);
+
+    void Warn(string message);
+
+    void Error(string message, Exception? exception = null);
+}
