@@ -2,6 +2,14 @@ namespace BRAVANIA.SecsGem.Gem.Definitions;
 
 using BRAVANIA.SecsGem.Gem.Models;
 
+public enum SecsGemConnectionPurpose
+{
+    Eap,
+    Rfid,
+    Mes,
+    Custom
+}
+
 /// <summary>
 /// Record with init-only settings; change a copy with a with-expression.
 /// </summary>
@@ -13,7 +21,7 @@ public sealed record SecsGemConnectionOptions
 
     public SecsGemConnectionPurpose Purpose { get; init; } = SecsGemConnectionPurpose.Eap;
 
-    public RfidProtocolKind RfidProtocol { get; init; } = RfidProtocolKind.Vendor;
+    public RfidProtocolKind RfidProtocol { get; init; } = RfidProtocolKind.StandardS14;
 
     public bool IsActive { get; init; } = true;
 

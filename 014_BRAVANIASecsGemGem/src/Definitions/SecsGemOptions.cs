@@ -1,3 +1,5 @@
+using BRAVANIA.SecsGem.Gem.Standards;
+
 namespace BRAVANIA.SecsGem.Gem.Definitions;
 
 /// <summary>
@@ -5,6 +7,24 @@ namespace BRAVANIA.SecsGem.Gem.Definitions;
 /// </summary>
 public class SecsGemOptions
 {
+    /// <summary>
+    /// Device id the equipment answers to; requests for another id get S9F1.
+    /// </summary>
+    public ushort DeviceId { get; set; }
+    public string Mdln { get; set; } = GemStandard.Defaults.Mdln;
+    public string SoftRev { get; set; } = GemStandard.Defaults.SoftRev;
+    /// <summary>
+    /// Spooling keeps S6F11 (SpoolEvents) and S5F1 (SpoolAlarms) while the link is not selected,
+    /// up to MaxSpoolMessages, the oldest dropped first.
+    /// </summary>
+    public bool SpoolingEnabled { get; set; }
+    public bool SpoolEvents { get; set; } = true;
+    public bool SpoolAlarms { get; set; } = true;
+    public int MaxSpoolMessages { get; set; } = 100;
+    /// <summary>
+    /// Wait between S1F13 attempts of the communication state machine; zero or less means 10 s.
+    /// </summary>
+    public TimeSpan EstablishCommunicationsTimeout { get; set; } = TimeSpan.FromSeconds(10);
     public List<SecsGemVariableDefinition> Variables { get; set; } = [];
     public List<SecsGemReportDefinition> Reports { get; set; } = [];
     public List<SecsGemEventDefinition> Events { get; set; } = [];
@@ -18,7 +38,7 @@ public class SecsGemOptions
     /// chosen here.
     /// </summary>
     public string ProcessProgramLocation { get; set; } = "Database";
-    public string ProcessProgramFolderPath { get; set; } = string.Empty;
+    public string ProcessProgramFolderPath { get; set; } = "ProcessPrograms";
     public string ProcessProgramConnectionString { get; set; } = string.Empty;
     public List<string> RecipeList { get; set; } = [];
     public bool ZeroLengthConstantOutboundSemantics { get; set; } = false;

@@ -169,12 +169,12 @@ public sealed class S5AlarmStreamHandler : ISecsStreamHandler
         byte[] data = item.Data.ToArray();
         return item.DataType switch
         {
-            SecsDataType.UnsignedInteger1 => [.. data.Select(value => (uint)value)],
-            SecsDataType.UnsignedInteger2 => ReadU2Values(data),
-            SecsDataType.UnsignedInteger4 => ReadU4Values(data),
-            SecsDataType.SignedInteger1 => [.. data.Select(value => checked((uint)(sbyte)value))],
-            SecsDataType.SignedInteger2 => ReadI2Values(data),
-            SecsDataType.SignedInteger4 => ReadI4Values(data),
+            SecsDataType.U1 => [.. data.Select(value => (uint)value)],
+            SecsDataType.U2 => ReadU2Values(data),
+            SecsDataType.U4 => ReadU4Values(data),
+            SecsDataType.I1 => [.. data.Select(value => checked((uint)(sbyte)value))],
+            SecsDataType.I2 => ReadI2Values(data),
+            SecsDataType.I4 => ReadI4Values(data),
             _ => throw new InvalidDataException($"不支持的 SVID 类型：{item.DataType}")
         };
     }

@@ -83,7 +83,7 @@ public sealed class S6EventReportStreamHandler : ISecsStreamHandler
 
         // The message is built only to ask whether this stream/function pair may be spooled. Its
         // reply flag plays no part in it.
-        var request = SecsMessage.Create(stream: stream, function: function, replyExpected: false);
+        var request = SecsMessage.Create(0, stream, function, false, 0);
         if (!_spoolService.IsSpoolable(request))
         {
             return SecsItem.List(
@@ -161,9 +161,9 @@ public sealed class S6EventReportStreamHandler : ISecsStreamHandler
         byte[] data = item.Data.ToArray();
         return item.DataType switch
         {
-            SecsDataType.UnsignedInteger1 when data.Length == 1 => data[0],
-            SecsDataType.UnsignedInteger2 when data.Length == 2 => BinaryPrimitives.ReadUInt16BigEndian(data),
-            SecsDataType.UnsignedInteger4 when data.Length == 4 => BinaryPrimitives.ReadUInt32BigEndian(data),
+            SecsDataType.U1 when data.Length == 1 => data[0],
+            SecsDataType.U2 when data.Length == 2 => BinaryPrimitives.ReadUInt16BigEndian(data),
+            SecsDataType.U4 when data.Length == 4 => BinaryPrimitives.ReadUInt32BigEndian(data),
             _ => throw new InvalidDataException($"不支持的 Stream/Function 类型：{item.DataType}")
         };
     }

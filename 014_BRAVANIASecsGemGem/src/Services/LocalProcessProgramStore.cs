@@ -121,7 +121,7 @@ public sealed class LocalProcessProgramStore : IProcessProgramStore
     {
         // Reloads the settings on every call, so a change to the directory applies to the next
         // operation. Relative paths are resolved against the current working directory.
-        return Path.GetFullPath(_settingsService.LoadOptions().ProcessProgramDirectory);
+        return Path.GetFullPath(_settingsService.LoadOptions().ProcessProgramFolderPath);
     }
 
     private static string SanitizeFileName(string value)

@@ -62,7 +62,7 @@ public sealed class SecsGemEventReportPublisher : ISecsGemEventReportPublisher
         catch (Exception ex)
         {
             _session.Value.RaiseDiagnostic(
-                SecsGemDiagnosticLevel.Warn,
+                SecsGemDiagnosticLevel.Warning,
                 SecsGemDiagnosticDirection.None,
                 $"S6F11 CEID {collectionEventId} 上报失败",
                 ex.Message);

@@ -102,7 +102,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     {
         // Configured reports outside 6000–6999 are dropped. Within the range, a configured report
         // overrides a built-in with the same RPTID.
-        IEnumerable<SecsGemReportDef> definitions = _settingsService.LoadReportDefinitions()
+        IEnumerable<SecsGemReportDefinition> definitions = _settingsService.LoadReportDefinitions()
             .Where(definition => definition.RptId is >= 6000u and <= 6999u)
             .Concat(GetBuiltInPhase3Reports())
             .GroupBy(definition => definition.RptId)
@@ -283,7 +283,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     /// RPTIDs 6100–6103 sit inside the 6000–6999 window, so a configured report with the same id
     /// takes precedence.
     /// </summary>
-    private static IReadOnlyList<SecsGemReportDef> GetBuiltInPhase3Reports()
+    private static IReadOnlyList<SecsGemReportDefinition> GetBuiltInPhase3Reports()
     {
         return
         [
@@ -318,7 +318,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     /// Each event links through RptId to one built-in report, since LinkedReportIdsText is left
     /// blank.
     /// </summary>
-    private static IReadOnlyList<SecsGemEventDef> GetBuiltInPhase3Events()
+    private static IReadOnlyList<SecsGemEventDefinition> GetBuiltInPhase3Events()
     {
         return
         [

@@ -183,6 +183,12 @@ public static partial class SecsGemVariableValueConverter
         EnsureLength(item, 8);
         return BinaryPrimitives.ReadInt64BigEndian(item.Data.Span).ToString(CultureInfo.InvariantCulture);
     }
+    private static string ReadU1(SecsItem item)
+    {
+        EnsureDataType(item, SecsDataType.U1);
+        EnsureLength(item, 1);
+        return item.Data.Span[0].ToString(CultureInfo.InvariantCulture);
+    }
     private static string ReadU2(SecsItem item)
     {
         EnsureDataType(item, SecsDataType.U2);

@@ -1,5 +1,6 @@
 using BRAVANIA.SecsGem.Gem.Abstractions;
 using BRAVANIA.SecsGem.Gem.Definitions;
+using BRAVANIA.SecsGem.Gem.Standards;
 using BRAVANIA.SecsGem.Secs2;
 
 namespace BRAVANIA.SecsGem.Gem.Services;
@@ -59,11 +60,11 @@ public sealed class StaticSecsGemVariableRegistry : ISecsGemVariableRegistry
     {
         if (!TryGetStatusVariable(svid, out var definition))
             return new SecsGemVariableWriteResult(
-                SecsGemVariableWriteStatus.Error);
+                GemStandard.VariableWriteAck.UnknownSvid);
 
         if (!definition.Writable)
             return new SecsGemVariableWriteResult(
-                SecsGemVariableWriteStatus.PermissionDenied);
+                GemStandard.VariableWriteAck.Denied);
 
         try
         {
@@ -76,18 +77,18 @@ public sealed class StaticSecsGemVariableRegistry : ISecsGemVariableRegistry
                 definition.Type,
                 text);
             return new SecsGemVariableWriteResult(
-                SecsGemVariableWriteStatus.Accepted,
+                GemStandard.VariableWriteAck.Accepted,
                 text);
         }
         catch (FormatException)
         {
             return new SecsGemVariableWriteResult(
-                SecsGemVariableWriteStatus.InvalidValue);
+                GemStandard.VariableWriteAck.InvalidValue);
         }
         catch (OverflowException)
         {
             return new SecsGemVariableWriteResult(
-                SecsGemVariableWriteStatus.InvalidValue);
+                GemStandard.VariableWriteAck.InvalidValue);
         }
     }
 

@@ -1,0 +1,170 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using BRAVANIA.SecsGem.Gem.Abstractions;
+using BRAVANIA.SecsGem.Gem.Definitions;
+
+namespace BRAVANIA.SecsGem.Gem.Services;
+
+/// <summary>
+/// SECS/GEM settings kept in one JSON file: { "Options": SecsGemOptions, "Connections": [...] }.
+/// The definitions are the lists inside Options. A missing file reads as defaults with no
+/// connection; every change is written back at once.
+/// </summary>
+public sealed class JsonSecsGemSettings : ISecsGemSettings
+{
+    private static readonly JsonSerializerOptions JsonOptions = new()
+    {
+        WriteIndented = true,
+        PropertyNameCaseInsensitive = true,
+        ReadCommentHandling = JsonCommentHandling.Skip,
+        Converters = { new JsonStringEnumConverter() },
+    };
+
+    private readonly object _sync = new();
+    private readonly string _path;
+    private readonly SettingsFile _file;
+
+    public JsonSecsGemSettings(string path)
+    {
+        _path = Path.GetFullPath(path);
+        _file = File.Exists(_path)
+            ? JsonSerializer.Deserialize<SettingsFile>(File.ReadAllText(_path), JsonOptions) ?? new SettingsFile()
+            : new SettingsFile();
+    }
+
+    public SecsGemOptions LoadOptions()
+    {
+        lock (_sync) return _file.Options;
+    }
+
+    public IReadOnlyList<SecsGemConnectionOptions> LoadConnectionOptions()
+    {
+        lock (_sync) return _file.Connections;
+    }
+
+    public SecsGemConnectionOptions? LoadConnectionOptions(string connectionId)
+        => LoadConnectionOptions().FirstOrDefault(connection => string.Equals(connection.ConnectionId, connectionId, StringComparison.OrdinalIgnoreCase));
+
+    public void Save(SecsGemOptions options) => Change(file => file.Options = options);
+
+    public void SaveConnectionOptions(IEnumerable<SecsGemConnectionOptions> connections)
+        => Change(file => file.Connections = connections.ToList());
+
+    public IReadOnlyList<SecsGemEventDefinition> LoadEventDefinitions() => LoadOptions().Events;
+
+    public IReadOnlyList<SecsGemAlarmDefinition> LoadAlarmDefinitions() => LoadOptions().Alarms;
+
+    public IReadOnlyList<SecsGemVariableDefinition> LoadVariableDefinitions() => LoadOptions().Variables;
+
+    public IReadOnlyList<SecsGemReportDefinition> LoadReportDefinitions() => LoadOptions().Reports;
+
+    public IReadOnlyList<SecsGemDataVariableDefinition> LoadDataVariableDefinitions() => LoadOptions().DataVariables;
+
+    public IReadOnlyList<SecsGemEquipmentConstantDefinition> LoadEquipmentConstantDefinitions() => LoadOptions().EquipmentConstants;
+
+    public IReadOnlyList<SecsGemBusinessEventMapping> LoadBusinessEventMappings() => LoadOptions().BusinessEventMappings;
+
+    public bool TryUpdateEquipmentConstantCurrentValue(uint ecid, string? currentValue)
+    {
+        lock (_sync)
+        {
+            var definition = _file.Options.EquipmentConstants.FirstOrDefault(item => item.EcId == ecid);
+            if (definition is null || currentValue is null)
+            {
+                return false;
+            }
+
+            definition.CurrentValue = currentValue;
+            Write();
+            return true;
+        }
+    }
+
+    public bool TryUpdateVariableValue(uint svid, string? value)
+    {
+        lock (_sync)
+        {
+            var definition = _file.Options.Variables.FirstOrDefault(item => item.Svid == svid);
+            if (definition is null || value is null)
+            {
+                return false;
+            }
+
+            definition.Value = value;
+            Write();
+            return true;
+        }
+    }
+
+    public void SaveAlarmDefinitions(IEnumerable<SecsGemAlarmDefinition> alarms) => Change(file => file.Options.Alarms = alarms.ToList());
+
+    public void SaveReportDefinitions(IEnumerable<SecsGemReportDefinition> reports) => Change(file => file.Options.Reports = reports.ToList());
+
+    public void SaveEventDefinitions(IEnumerable<SecsGemEventDefinition> events) => Change(file => file.Options.Events = events.ToList());
+
+    public void SaveBusinessEventMappings(IEnumerable<SecsGemBusinessEventMapping> mappings)
+        => Change(file => file.Options.BusinessEventMappings = mappings.ToList());
+
+    public void SaveDefinitions(
+        IEnumerable<SecsGemVariableDefinition> variables,
+        IEnumerable<SecsGemReportDefinition> reports,
+        IEnumerable<SecsGemEventDefinition> events,
+        IEnumerable<SecsGemAlarmDefinition> alarms)
+        => Change(file =>
+        {
+            file.Options.Variables = variables.ToList();
+            file.Options.Reports = reports.ToList();
+            file.Options.Events = events.ToList();
+            file.Options.Alarms = alarms.ToList();
+        });
+
+    public void SaveDefinitions(
+        IEnumerable<SecsGemVariableDefinition> variables,
+        IEnumerable<SecsGemReportDefinition> reports,
+        IEnumerable<SecsGemEventDefinition> events,
+        IEnumerable<SecsGemAlarmDefinition> alarms,
+        IEnumerable<SecsGemDataVariableDefinition> dataVariables,
+        IEnumerable<SecsGemEquipmentConstantDefinition> equipmentConstants)
+        => Change(file =>
+        {
+            file.Options.Variables = variables.ToList();
+            file.Options.Reports = reports.ToList();
+            file.Options.Events = events.ToList();
+            file.Options.Alarms = alarms.ToList();
+            file.Options.DataVariables = dataVariables.ToList();
+            file.Options.EquipmentConstants = equipmentConstants.ToList();
+        });
+
+    public void SaveDefinitions(IEnumerable<SecsGemEventDefinition> events, IEnumerable<SecsGemAlarmDefinition> alarms)
+        => Change(file =>
+        {
+            file.Options.Events = events.ToList();
+            file.Options.Alarms = alarms.ToList();
+        });
+
+    private void Change(Action<SettingsFile> change)
+    {
+        lock (_sync)
+        {
+            change(_file);
+            Write();
+        }
+    }
+
+    /// <summary>
+    /// Written to a temporary file first and moved over, so a reader never sees half a file.
+    /// </summary>
+    private void Write()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
+        File.WriteAllText(_path + ".tmp", JsonSerializer.Serialize(_file, JsonOptions));
+        File.Move(_path + ".tmp", _path, overwrite: true);
+    }
+
+    private sealed class SettingsFile
+    {
+        public SecsGemOptions Options { get; set; } = new();
+
+        public List<SecsGemConnectionOptions> Connections { get; set; } = [];
+    }
+}
