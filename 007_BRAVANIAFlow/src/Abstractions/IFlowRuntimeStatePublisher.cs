@@ -5,7 +5,7 @@ namespace BRAVANIA.Flow.Abstractions;
 ///
 /// 引擎执行流程时通过它通知宿主应用当前状态；宿主应用负责提供实现。
 /// </summary>
-public interface IFlowRuntimeStatePublisher
+public partial interface IFlowRuntimeStatePublisher
 {
     /// <summary>流程引擎状态变更。</summary>
     void NotifyEngineStateChanged(FlowEngineState state);

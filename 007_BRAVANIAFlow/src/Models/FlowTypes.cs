@@ -1,11 +1,5 @@
 namespace BRAVANIA.Flow.Models;
 
-public enum FlowBatchExecutionMode
-{
-    Sequential,
-    Parallel
-}
-
 public enum FlowCategory
 {
     Custom = 0,
@@ -17,17 +11,6 @@ public enum FlowCategory
     AlwaysRunning = 3,
     Reset = 4,
     Auto = 5
-}
-
-public enum FlowRunMode
-{
-    Normal,
-    FromNode,   // belirli düğümden devam ederek çalıştır
-    SingleNode, // sadece aktif düğümü çalıştır
-    /// <summary>
-    /// Step advances a single step for debugging.
-    /// </summary>
-    Step        // tek adım ilerle (debug)
 }
 
 public enum FlowWorkflowStatus

@@ -6,6 +6,7 @@ namespace BRAVANIA.Flow.Abstractions.Values;
 /// <summary>
 /// 节点参数值的统一抽象。
 /// </summary>
+[Newtonsoft.Json.JsonConverter(typeof(ParamValueJsonConverter))]
 public abstract class ParamValue
 {
     /// <summary>
@@ -89,7 +90,7 @@ public sealed class ResourceValue : ParamValue
         if (IsEmpty) return null;
 
         // Project/flow variables are addressed by ResourceRef, resolved via context.GetVariable(ResourceRef)
-        if (Ref.Kind is ResourceKind.Var or ResourceKind.FlowVar)
+        if (Ref.Kind is ResourceKind.Variable or ResourceKind.FlowVariable)
         {
             var raw = context.GetVariable(Ref);
             if (raw is null) return null;
@@ -125,7 +126,7 @@ public static class ResourceValueVariableHelpers
         // An empty reference and any unresolved lookup all report String.
         if (value.IsEmpty) return VarType.String;
 
-        if (value.Ref.Kind == ResourceKind.Var)
+        if (value.Ref.Kind == ResourceKind.Variable)
         {
             var service = context.VariableService;
             // A missing variable service or unknown id falls through to String.
@@ -135,7 +136,7 @@ public static class ResourceValueVariableHelpers
                 : VarType.String;
         }
 
-        if (value.Ref.Kind == ResourceKind.FlowVar)
+        if (value.Ref.Kind == ResourceKind.FlowVariable)
         {
             // Ids are ensured before matching, so flow variables loaded without ids can still
             // match by Id.

@@ -21,14 +21,14 @@ public sealed class VarRef : ParamValue
     /// </summary>
     public VarRefSource Source
     {
-        // Only a Flow kind counts as Flow; every other resource kind reports Global.
-        get => Ref.Kind == ResourceKind.Flow
+        // Only a FlowVariable kind counts as Flow; every other resource kind reports Global.
+        get => Ref.Kind == ResourceKind.FlowVariable
             ? VarRefSource.Flow
             : VarRefSource.Global;
         // Any source other than Flow, including Auto, is stored as a Variable reference, so Auto
         // reads back as Global. The Id is kept and only the kind changes.
         set => Ref = value == VarRefSource.Flow
-            ? new ResourceRef(ResourceKind.Flow, Ref.Id)
+            ? new ResourceRef(ResourceKind.FlowVariable, Ref.Id)
             : new ResourceRef(ResourceKind.Variable, Ref.Id);
     }
 
@@ -53,7 +53,7 @@ public sealed class VarRef : ParamValue
         if (IsEmpty)
             return null;
 
-        var variable = context.GetVariable(this);
+        var variable = context.GetVariable(Ref);
         // An explicit expected type wins over VarType, so VarType only applies when the caller
         // gives none.
         return variable == null ? null : BRAVANIA.Variable.Models.Variable.ConvertValue(expected ?? VarType, variable);
@@ -81,7 +81,7 @@ public sealed class VarRef : ParamValue
     {
         // A blank or whitespace name never overwrites Path, so Path keeps the last good name, yet
         // the raw result is still returned to the caller.
-        var name = context.ResolveVariableName(this);
+        var name = context.ResolveVariableName(Ref);
         if (!string.IsNullOrWhiteSpace(name))
             Path = name;
         return name;
@@ -118,7 +118,7 @@ public static class VarRefFlowContextExtensions
     /// "total_count"; otherwise null.
     /// </summary>
     public static string? ResolveVariableName(this IFlowContext context, VarRef reference, string suffix)
-        => context.ResolveVariableName(reference) is { } name && !string.IsNullOrWhiteSpace(name)
+        => context.ResolveVariableName(reference.Ref) is { } name && !string.IsNullOrWhiteSpace(name)
             ? name + suffix
             : null;
 
