@@ -109,7 +109,7 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
 
             // Read-only blocks only command writes; raw acquisition writes may still update a
             // read-only variable.
-            if (!isRaw && definition.Access == VariableAccess.ReadOnly)
+            if (!isRaw && definition.Access == VarAccess.ReadOnly)
             {
                 return Trace(slot, origin, value, WriteVerdict.ReadOnly, old.Version);
             }
@@ -129,7 +129,7 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
                 // Deadband applies only to raw (acquisition) writes on numeric types, comparing
                 // engineering values. Example: deadband 0.5, old 10.0, new 10.3 gives |0.3| < 0.5,
                 // so the write is suppressed and no edge is produced.
-                if (definition.Deadband > 0
+                if (old.Quality == quality && definition.Deadband > 0
                     && IsNumeric(definition.Type)
                     && TryToDouble(old.Value, out var o)
                     && TryToDouble(engValue, out var n)
@@ -141,7 +141,7 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
 
             // Numeric types compare as doubles, so an int 5 and a double 5.0 count as equal; other
             // types use object Equals.
-            if (ValuesEqual(definition.Type, old.Value, engValue))
+            if (ValuesEqual(definition.Type, old.Value, engValue) && (!isRaw || old.Quality == quality))
             {
                 return Trace(slot, origin, engValue, WriteVerdict.Unchanged, old.Version);
             }
@@ -888,7 +888,7 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
         }
     }
 
-    private static bool IsNumeric(VarType type) => type is VarType.Int or VarType.Float or VarType.Double;
+    private static bool IsNumeric(VarType type) => type is VarType.Int or VarType.Long or VarType.Double;
 
     private static bool TryToDouble(object value, out double result)
     {
@@ -928,7 +928,7 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
         }
         // Only the first segment, with the system prefix excluded, is used to look up a registered
         // owner.
-        var leaf = Models.VariablePath.Segments(path, includeSystemPrefix: false);
+        var leaf = Models.VariablePath.Segments(path, stripGlobalPrefix: true);
         if (leaf.Length == 0)
         {
             return null;

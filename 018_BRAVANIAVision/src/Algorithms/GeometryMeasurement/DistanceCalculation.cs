@@ -79,7 +79,7 @@ public static class DistanceCalculation
         double angle2 = Math.Atan2(dy2, dx2);
         // The difference is folded into [0, π/2] so that reversed directions count as parallel.
         // For example, angles of 0 and π give a difference of 0.
-        double angleDiff = Math.Abs(angle1 - angle2);
+        double angleDiff = Math.Abs(angle1 - angle2) % Math.PI;
         if (angleDiff > Math.PI / 2)
             angleDiff = Math.PI - angleDiff;
 
@@ -170,9 +170,9 @@ public static class DistanceCalculation
     {
         double angle1 = line1.Angle;
         double angle2 = line2.Angle;
-        // This relies on LineResult.Angle coming from Atan2, so it lies in (−π, π]. The folding
-        // below handles only differences up to π.
-        double diff = Math.Abs(angle1 - angle2);
+        // LineResult.Angle comes from Atan2, so it lies in (−π, π] and the difference may reach
+        // 2π; taking it modulo π first lets the folding below map it into [0, π/2].
+        double diff = Math.Abs(angle1 - angle2) % Math.PI;
         
         // 确保角度在0-π/2范围内
         if (diff > Math.PI / 2)

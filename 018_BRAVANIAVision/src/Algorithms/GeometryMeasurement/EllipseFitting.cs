@@ -86,8 +86,10 @@ public static class EllipseFitting
     /// </summary>
     private static double[]? SolveEllipseCoefficients(double[,] DTD, double[,] C)
     {
-        // The loop repeatedly multiplies by DTD and normalises, which is power iteration. It
-        // starts from the pure x² term and runs a fixed 100 steps with no convergence test.
+        // The loop repeatedly solves DTD·d = coeffs and normalises, which is inverse iteration:
+        // it converges to the eigenvector of the smallest eigenvalue, the conic with the least
+        // algebraic residual. It starts from the pure x² term and runs a fixed 100 steps with no
+        // convergence test.
         double[] coeffs = new double[6];
         coeffs[0] = 1;
 
@@ -95,14 +97,7 @@ public static class EllipseFitting
         for (int iter = 0; iter < 100; iter++)
         {
             // 计算 d
-            double[] d = new double[6];
-            for (int i = 0; i < 6; i++)
-            {
-                double sum = 0;
-                for (int j = 0; j < 6; j++)
-                    sum += DTD[i, j] * coeffs[j];
-                d[i] = sum;
-            }
+            double[] d = Solve(DTD, coeffs);
 
             // 归一化
             double norm = 0;
@@ -120,6 +115,46 @@ public static class EllipseFitting
         }
 
         return coeffs;
+    }
+
+    /// <summary>
+    /// Gaussian elimination with partial pivoting. A zero pivot (exact fit) is replaced by a tiny
+    /// value, which inverse iteration tolerates.
+    /// </summary>
+    private static double[] Solve(double[,] matrix, double[] rhs)
+    {
+        int n = rhs.Length;
+        var m = (double[,])matrix.Clone();
+        var x = (double[])rhs.Clone();
+        for (int col = 0; col < n; col++)
+        {
+            int pivot = col;
+            for (int row = col + 1; row < n; row++)
+                if (Math.Abs(m[row, col]) > Math.Abs(m[pivot, col]))
+                    pivot = row;
+            for (int k = 0; k < n; k++)
+                (m[col, k], m[pivot, k]) = (m[pivot, k], m[col, k]);
+            (x[col], x[pivot]) = (x[pivot], x[col]);
+            if (m[col, col] == 0)
+                m[col, col] = 1e-300;
+            for (int row = col + 1; row < n; row++)
+            {
+                double factor = m[row, col] / m[col, col];
+                for (int k = col; k < n; k++)
+                    m[row, k] -= factor * m[col, k];
+                x[row] -= factor * x[col];
+            }
+        }
+
+        for (int row = n - 1; row >= 0; row--)
+        {
+            double sum = x[row];
+            for (int k = row + 1; k < n; k++)
+                sum -= m[row, k] * x[k];
+            x[row] = sum / m[row, row];
+        }
+
+        return x;
     }
 
     /// <summary>
@@ -150,8 +185,8 @@ public static class EllipseFitting
         double p1 = A + C;
         double p2 = Math.Sqrt((A - C) * (A - C) + B * B);
 
-        double aTerm = -Math.Sqrt(numerator / (det * (p1 + p2)));
-        double bTerm = -Math.Sqrt(numerator / (det * (p1 - p2)));
+        double aTerm = -Math.Sqrt(numerator * (p1 + p2)) / det;
+        double bTerm = -Math.Sqrt(numerator * (p1 - p2)) / det;
 
         // A NaN means the conic is not a real ellipse, for example a hyperbola or an imaginary
         // one, so the square root had a negative argument.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using BRAVANIA.Vision.Models;
 
@@ -40,7 +41,7 @@ namespace BRAVANIA.Vision.Algorithms.OCR
 
     /// <summary>
     /// ZXing.Net 条码识别引擎
-    /// 尚未接入 ZXing.Net，调用时返回 NotSupportedException
+    /// 从灰度字节数组构造亮度源，交给 ZXing.Net 识别；未识别到条码时返回 Text 为空的结果
     /// </summary>
     public class ZXingBarcodeEngine : IBarcodeEngine
     {
@@ -52,17 +53,50 @@ namespace BRAVANIA.Vision.Algorithms.OCR
         public Task<BarcodeResult> DecodeAsync(byte[] imageData, int width, int height,
             string[]? barcodeTypes = null)
         {
-            // This always faults. Awaiting it throws NotSupportedException.
-            return Task.FromException<BarcodeResult>(new NotSupportedException(
-                "ZXingBarcodeEngine 尚未接入 ZXing.Net，无法执行条码识别。"));
+            return Task.Run(() =>
+            {
+                var result = CreateReader(barcodeTypes).Decode(CreateSource(imageData, width, height));
+                return result == null ? new BarcodeResult() : ToBarcodeResult(result);
+            });
         }
 
         public Task<MultiBarcodeResult> DecodeMultipleAsync(byte[] imageData, int width, int height,
             string[]? barcodeTypes = null)
         {
-            return Task.FromException<MultiBarcodeResult>(new NotSupportedException(
-                "ZXingBarcodeEngine 尚未接入多条码识别实现，无法执行多条码识别。"));
+            return Task.Run(() =>
+            {
+                var results = CreateReader(barcodeTypes).DecodeMultiple(CreateSource(imageData, width, height));
+                var multi = new MultiBarcodeResult();
+                foreach (var result in results ?? Array.Empty<ZXing.Result>())
+                    multi.Barcodes.Add(ToBarcodeResult(result));
+                return multi;
+            });
         }
+
+        private static ZXing.LuminanceSource CreateSource(byte[] imageData, int width, int height)
+            => new ZXing.RGBLuminanceSource(imageData, width, height, ZXing.RGBLuminanceSource.BitmapFormat.Gray8);
+
+        /// <summary>
+        /// barcodeTypes holds BarcodeTypes names, which are ZXing.BarcodeFormat names; null or empty means all.
+        /// </summary>
+        private static ZXing.BarcodeReaderGeneric CreateReader(string[]? barcodeTypes)
+        {
+            var reader = new ZXing.BarcodeReaderGeneric();
+            if (barcodeTypes is { Length: > 0 })
+            {
+                reader.Options.PossibleFormats = barcodeTypes
+                    .Select(type => Enum.Parse<ZXing.BarcodeFormat>(type, ignoreCase: true))
+                    .ToList();
+            }
+            return reader;
+        }
+
+        private BarcodeResult ToBarcodeResult(ZXing.Result result) => new()
+        {
+            Text = result.Text,
+            Format = result.BarcodeFormat.ToString(),
+            CornerPoints = ExtractCornerPoints(result.ResultPoints)
+        };
 
         public void SetParameter(string key, object value)
         {
@@ -74,8 +108,16 @@ namespace BRAVANIA.Vision.Algorithms.OCR
         /// </summary>
         private List<(double x, double y)> ExtractCornerPoints(object resultPoints)
         {
-            // 此处返回空列表作为占位
-            return new List<(double, double)>();
+            var points = new List<(double, double)>();
+            if (resultPoints is ZXing.ResultPoint[] array)
+            {
+                foreach (var point in array)
+                {
+                    if (point != null)
+                        points.Add((point.X, point.Y));
+                }
+            }
+            return points;
         }
     }
 }

@@ -239,15 +239,15 @@ namespace BRAVANIA.Vision.Algorithms.TemplateMatching
             int cy = (int)(match.Y - _templateHeight / 2.0);
 
             // The blanked box is (1 - maxOverlap) of the template size, centred on the match.
-            // Example: a 40-pixel template with maxOverlap 0.5 clears 20 cells, from cx-10 to
-            // cx+9. With maxOverlap >= 1 nothing is cleared, and the same peak is found again.
+            // Example: a 40-pixel template with maxOverlap 0.5 clears 21 cells, from cx-10 to
+            // cx+10. Up to maxOverlap 1 the peak cell itself is cleared, so it is not found again.
             int suppressW = (int)(_templateWidth * (1 - maxOverlap));
             int suppressH = (int)(_templateHeight * (1 - maxOverlap));
 
             int startX = Math.Max(0, cx - suppressW / 2);
-            int endX = Math.Min(scoreMap.GetLength(1), cx + suppressW / 2);
+            int endX = Math.Min(scoreMap.GetLength(1), cx + suppressW / 2 + 1);
             int startY = Math.Max(0, cy - suppressH / 2);
-            int endY = Math.Min(scoreMap.GetLength(0), cy + suppressH / 2);
+            int endY = Math.Min(scoreMap.GetLength(0), cy + suppressH / 2 + 1);
 
             for (int y = startY; y < endY; y++)
             {

@@ -1,0 +1,8 @@
+namespace BRAVANIA.Vision.Models;
+
+/// <summary>
+/// OCR 读取选项。
+/// </summary>
+public sealed class OcrReadOptions
+{
+}
