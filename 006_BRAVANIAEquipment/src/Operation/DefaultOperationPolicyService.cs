@@ -129,13 +129,13 @@ public sealed class DefaultOperationPolicyService : IOperationPolicyService
             // Local authority accepts only on-site sources; a remote source under Local authority
             // is denied, and vice versa.
             if (context.ControlAuthority.Mode == ControlMode.Local
-                && context.CommandSource is CommandSource.OperationTab or CommandSource.LocalControlPanel or CommandSource.HardwareButton)
+                && context.CommandSource is CommandSource.Hmi)
             {
                 return OperationDecision.Allow(OperationDecisionReasonCode.Allowed, "允许执行。");
             }
 
             if (context.ControlAuthority.Mode == ControlMode.Remote
-                && context.CommandSource is CommandSource.MesCommand or CommandSource.Api or CommandSource.System)
+                && context.CommandSource is CommandSource.SecsGem or CommandSource.RemoteApi or CommandSource.System)
             {
                 return OperationDecision.Allow(OperationDecisionReasonCode.Allowed, "允许执行。");
             }

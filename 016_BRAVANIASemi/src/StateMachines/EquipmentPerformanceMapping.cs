@@ -17,11 +17,11 @@ public static class EquipmentPerformanceMapping
         new Dictionary<EquipmentState, EquipmentPerformanceState>
         {
             [EquipmentState.Idle] = EquipmentPerformanceState.Standby,
-            [EquipmentState.Executing] = EquipmentPerformanceState.Productive,
+            [EquipmentState.Running] = EquipmentPerformanceState.Productive,
             [EquipmentState.Paused] = EquipmentPerformanceState.Standby,
-            [EquipmentState.Setup] = EquipmentPerformanceState.Engineering,
-            [EquipmentState.Maintenance] = EquipmentPerformanceState.Engineering,
-            [EquipmentState.Unknown] = EquipmentPerformanceState.ScheduledDowntime
+            [EquipmentState.Initializing] = EquipmentPerformanceState.Engineering,
+            [EquipmentState.Resetting] = EquipmentPerformanceState.Engineering,
+            [EquipmentState.Offline] = EquipmentPerformanceState.ScheduledDowntime
         };
 
     /// <summary>
@@ -31,10 +31,9 @@ public static class EquipmentPerformanceMapping
         new Dictionary<AbortReason, EquipmentPerformanceState>
         {
             [AbortReason.Fault] = EquipmentPerformanceState.UnscheduledDowntime,
-            [AbortReason.Alarm] = EquipmentPerformanceState.UnscheduledDowntime,
-            [AbortReason.Stopped] = EquipmentPerformanceState.UnscheduledDowntime,
-            [AbortReason.Operator] = EquipmentPerformanceState.Engineering,
-            [AbortReason.Maintenance] = EquipmentPerformanceState.Engineering
+            [AbortReason.SafetyViolation] = EquipmentPerformanceState.UnscheduledDowntime,
+            [AbortReason.EmergencyStop] = EquipmentPerformanceState.UnscheduledDowntime,
+            [AbortReason.OperatorAbort] = EquipmentPerformanceState.Engineering
         };
 
     /// <summary>将 L1 状态映射为绩效状态；无映射的状态抛出 ArgumentOutOfRangeException。</summary>
