@@ -94,23 +94,6 @@ namespace BRAVANIA.Motion.Models
     }
 
     /// <summary>
-    /// 轨迹类型枚举。
-    /// </summary>
-    public enum TrajectoryType
-    {
-        /// <summary>线性插补</summary>
-        Line,
-        /// <summary>圆弧插补</summary>
-        Arc,
-        /// <summary>自定义轨迹（多段 Line 拼接）</summary>
-        Custom,
-        /// <summary>螺旋插值</summary>
-        Spiral,
-        /// <summary>样条插值</summary>
-        Spline
-    }
-
-    /// <summary>
     /// 轨迹参数。
     /// 用于控制轨迹的运动特性。
     /// </summary>

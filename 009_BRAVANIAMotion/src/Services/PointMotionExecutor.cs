@@ -196,7 +196,7 @@ public static class PointMotionExecutor
     {
         foreach (var axis in axes)
         {
-            if (axis.Data.AxisRef.IsEmpty)
+            if (axis.Data.AxisRef.IsEmpty || axis.Axis is null)
             {
                 return $"轴未绑定硬件对象: {axis.Data.AxisName}";
             }

@@ -138,10 +138,10 @@ namespace BRAVANIA.Motion.Trajectory
                 trajectory.CreatedAt = existing.CreatedAt;
             }
             // An empty set means the id is not regenerated for clashes here.
-            // EnsureUniqueTrajectoryId checks for clashes next and throws.
+            // EnsureUniqueTrajectoryId checks for clashes after the stale name is removed and throws.
             NormalizeTrajectory(trajectory, trajectory.Name, new HashSet<Guid>());
-            EnsureUniqueTrajectoryId(trajectory);
             RemoveStaleNameForSameId(trajectory);
+            EnsureUniqueTrajectoryId(trajectory);
             trajectory.ModifiedAt = DateTime.Now;
             _trajectories[trajectory.Name] = trajectory;
             _logger.Debug($"更新轨迹: {trajectory.Name}, trajId={trajectory.TrajId:D}");
