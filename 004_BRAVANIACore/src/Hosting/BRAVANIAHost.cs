@@ -56,6 +56,7 @@ public sealed class BRAVANIAHost : ISDMHost
             builder.RegisterInstance(storage).As<IStoragePathService>();
             builder.RegisterInstance(new JsonStore()).As<IJsonStore>();
             builder.RegisterInstance(new FileStorageService()).As<IFileStorageService>();
+            builder.RegisterInstance(new BRAVANIA.Flow.Services.FlowStoragePathService(storage)).As<BRAVANIA.Flow.Abstractions.IFlowStoragePathService>();
             builder.RegisterInstance(Catalog).As<IPluginCatalog>();
             foreach (var item in Catalog.Items)
             {

@@ -99,7 +99,7 @@ namespace BRAVANIA.Vision.Algorithms.OCR
                 }
                 startInfo.ArgumentList.Add("tsv");
 
-                using var process = Process.Start(startInfo)!;
+                using var process = System.Diagnostics.Process.Start(startInfo)!;
                 var output = process.StandardOutput.ReadToEndAsync();
                 var error = process.StandardError.ReadToEndAsync();
                 await process.WaitForExitAsync();
