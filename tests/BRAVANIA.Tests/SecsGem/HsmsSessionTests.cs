@@ -1,6 +1,7 @@
 using System.Buffers.Binary;
 using System.Net;
 using System.Net.Sockets;
+using BRAVANIA.SecsGem.Gem.Abstractions;
 using BRAVANIA.SecsGem.Gem.Definitions;
 using BRAVANIA.SecsGem.Gem.Models;
 using BRAVANIA.SecsGem.Gem.Services;
@@ -16,14 +17,13 @@ public class HsmsSessionTests
     {
         using var dir = new TempDir();
         var settings = TestHost.Settings(dir.Path);
-        int port = TestHost.FreePort();
         var state = new SecsGemSessionState();
         var handler = new SecsGemMessageHandler(settings, new SecsGemVariableRegistry(new SecsGemModelRepository(settings), settings), new SecsGemErrorReplyFactory(), sessionState: state);
         var diagnostics = new List<SecsGemDiagnosticEvent>();
-        await using var session = new HsmsSession(new SecsGemConnectionOptions { IsActive = false, Port = port }, state, handler);
+        await using var session = new HsmsSession(new SecsGemConnectionOptions { IsActive = false, Port = 0 }, state, handler);
         session.DiagnosticReceived += diagnostic => { lock (diagnostics) diagnostics.Add(diagnostic); };
         await session.ConnectAsync();
-        using var host = await TestHost.ConnectAsync(port);
+        using var host = await TestHost.ConnectAsync(session);
 
         var select = await host.ControlAsync(HsmsMessageType.SelectReq);
         Assert.Equal((HsmsMessageType.SelectRsp, 0), (select.Header.SType, (int)select.Header.Function));
@@ -83,10 +83,9 @@ public class HsmsSessionTests
     [Fact]
     public async Task UnselectedLinkRejectsDataAndClosesAfterT7()
     {
-        int port = TestHost.FreePort();
-        await using var session = new HsmsSession(new SecsGemConnectionOptions { IsActive = false, Port = port, T7 = TimeSpan.FromMilliseconds(500) }, new SecsGemSessionState());
+        await using var session = new HsmsSession(new SecsGemConnectionOptions { IsActive = false, Port = 0, T7 = TimeSpan.FromMilliseconds(500) }, new SecsGemSessionState());
         await session.ConnectAsync();
-        using var host = await TestHost.ConnectAsync(port);
+        using var host = await TestHost.ConnectAsync(session);
 
         var reject = await host.RequestAsync(1, 1);
         Assert.Equal((HsmsMessageType.RejectReq, 4), (reject.Header.SType, (int)reject.Header.Function));
@@ -119,15 +118,6 @@ internal sealed class TestHost : IDisposable
     /// <summary>Frames read while waiting for a reply (e.g. the equipment's S6F11).</summary>
     public List<HsmsFrame> Others { get; } = [];
 
-    public static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     /// <summary>Settings file with SVs 1001 Temp F4 "23.5" (writable) and 1002 Mode A "AUTO", and the given connections.</summary>
     public static JsonSecsGemSettings Settings(string dir, SecsGemOptions? options = null, params SecsGemConnectionOptions[] connections)
     {
@@ -143,10 +133,11 @@ internal sealed class TestHost : IDisposable
         return settings;
     }
 
-    public static async Task<TestHost> ConnectAsync(int port)
+    /// <summary>Connects to a passive session listening on port 0 (a free port chosen by the system).</summary>
+    public static async Task<TestHost> ConnectAsync(ISecsGemSession session)
     {
         var client = new TcpClient();
-        await client.ConnectAsync(IPAddress.Loopback, port).WaitAsync(Timeout);
+        await client.ConnectAsync(IPAddress.Loopback, IPEndPoint.Parse(session.LocalEndpoint).Port).WaitAsync(Timeout);
         return new TestHost(client);
     }
 
