@@ -257,7 +257,7 @@ public class ModbusRtuClient : ICommunicationChannel, IModbusChannel
             {
                 // The "x=" prefix picks the input register function instead of holding registers.
                 // Without it, the read at line 207 and this one would hit the same table.
-                var result = _master!.Read($"x={startAddress}", numberOfPoints);
+                var result = _master!.Read($"x=4;{startAddress}", numberOfPoints);
                 if (!result.IsSuccess) throw new InvalidOperationException(result.Message);
                 return BytesToUInt16Array(result.Content);
             },

@@ -1,0 +1,14 @@
+// Stand-in for HslCommunication.Profinet.Melsec.MelsecA1EAsciiNet (the HslCommunication library is not served):
+// a simulated PLC with its memory in process, no network.
+using HslCommunication.Core.Device;
+
+namespace HslCommunication.Profinet.Melsec;
+
+public class MelsecA1EAsciiNet : DeviceTcpNet
+{
+    public MelsecA1EAsciiNet(string ipAddress, int port) : base(ipAddress, port)
+    {
+    }
+
+    public byte PLCNumber { get; set; }
+}
