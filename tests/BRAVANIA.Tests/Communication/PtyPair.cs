@@ -20,7 +20,11 @@ public sealed class PtyPair : IDisposable
             int at = line.IndexOf("PTY is ", StringComparison.Ordinal);
             if (at >= 0) paths.Add(line[(at + 7)..].Trim());
         }
-        if (paths.Count < 2) throw new InvalidOperationException("socat made no pty pair");
+        if (paths.Count < 2)
+        {
+            Dispose();
+            throw new InvalidOperationException("socat made no pty pair");
+        }
         ProgramPath = paths[0];
         DevicePath = paths[1];
         _ = _socat.StandardError.ReadToEndAsync();
