@@ -6,11 +6,11 @@ namespace BRAVANIA.Tests.Communication;
 /// <summary>Two linked pseudo terminals made by socat; the test plays the device on <see cref="DevicePath"/>.</summary>
 public sealed class PtyPair : IDisposable
 {
-    private readonly Process _socat;
+    private readonly System.Diagnostics.Process _socat;
 
     public PtyPair()
     {
-        _socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 pty,raw,echo=0")
+        _socat = System.Diagnostics.Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 pty,raw,echo=0")
         {
             RedirectStandardError = true
         })!;
