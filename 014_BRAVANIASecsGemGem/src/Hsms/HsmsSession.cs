@@ -323,7 +323,6 @@ public sealed class HsmsSession : ISecsGemSession
             _stream = null;
             _connectionCts = null;
             _remoteEndpoint = string.Empty;
-            _localEndpoint = _listener?.LocalEndpoint.ToString() ?? string.Empty;
         }
 
         connectionCts.Cancel();

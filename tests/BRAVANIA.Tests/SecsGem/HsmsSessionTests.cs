@@ -27,7 +27,7 @@ public class HsmsSessionTests
 
         var select = await host.ControlAsync(HsmsMessageType.SelectReq);
         Assert.Equal((HsmsMessageType.SelectRsp, 0), (select.Header.SType, (int)select.Header.Function));
-        Assert.Equal(HsmsConnectionState.Selected, session.State);
+        await TestHost.WaitUntil(() => session.State == HsmsConnectionState.Selected);
         var identity = SecsItem.List(SecsItem.Ascii("EQMODEL"), SecsItem.Ascii("V1.0.0"));
         Assert.Equal(SecsItem.List(SecsItem.Binary(0), identity), (await host.RequestAsync(1, 13, SecsItem.List())).Body);
         Assert.Equal(GemCommunicationState.Communicating, state.CommunicationState);
