@@ -52,7 +52,7 @@ public sealed class BRAVANIAHost : ISDMHost
             Catalog = BuildCatalog(config, DiscoverEntries());
             var builder = new ContainerBuilder();
             builder.RegisterInstance(_log).As<ILogService>();
-            builder.RegisterInstance(config).As<IConfigService>();
+            builder.RegisterInstance(config).As<IConfigService>().AsSelf();
             builder.RegisterInstance(storage).As<IStoragePathService>();
             builder.RegisterInstance(new JsonStore()).As<IJsonStore>();
             builder.RegisterInstance(new FileStorageService()).As<IFileStorageService>();

@@ -11,7 +11,7 @@ public sealed class JsonConfigService : IConfigService
 {
     private readonly object _sync = new();
     private readonly string _path;
-    private readonly JObject _root;
+    private JObject _root;
     private readonly List<(Type Type, Action<object> Callback)> _watchers = [];
 
     public JsonConfigService(string path)
@@ -21,6 +21,9 @@ public sealed class JsonConfigService : IConfigService
     }
 
     public int SchemaVersion => ConfigSchemaVersions.App;
+
+    /// <summary>设置文件的完整路径。</summary>
+    public string FilePath => _path;
 
     /// <summary>设置文件所在目录。</summary>
     public string BaseDirectory => Path.GetDirectoryName(_path)!;
@@ -39,6 +42,12 @@ public sealed class JsonConfigService : IConfigService
         List<Action<object>> callbacks;
         lock (_sync)
         {
+            // Other writers may have changed other sections of the file since it was read.
+            if (File.Exists(_path))
+            {
+                _root = JObject.Parse(File.ReadAllText(_path));
+            }
+
             string[] keys = SectionOf<T>().Split(':');
             JObject parent = _root;
             foreach (string key in keys[..^1])

@@ -1,4 +1,5 @@
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using BRAVANIA.SecsGem.Gem.Abstractions;
 using BRAVANIA.SecsGem.Gem.Definitions;
@@ -6,9 +7,9 @@ using BRAVANIA.SecsGem.Gem.Definitions;
 namespace BRAVANIA.SecsGem.Gem.Services;
 
 /// <summary>
-/// SECS/GEM settings kept in one JSON file: { "Options": SecsGemOptions, "Connections": [...] }.
+/// SECS/GEM settings kept in a JSON file, or in one section of it: { "Options": SecsGemOptions, "Connections": [...] }.
 /// The definitions are the lists inside Options. A missing file reads as defaults with no
-/// connection; every change is written back at once.
+/// connection; every change is written back at once (other sections of the file are kept).
 /// </summary>
 public sealed class JsonSecsGemSettings : ISecsGemSettings
 {
@@ -22,14 +23,17 @@ public sealed class JsonSecsGemSettings : ISecsGemSettings
 
     private readonly object _sync = new();
     private readonly string _path;
+    private readonly string? _section;
     private readonly SettingsFile _file;
 
-    public JsonSecsGemSettings(string path)
+    /// <param name="path">The JSON file.</param>
+    /// <param name="section">The top-level section holding the settings; null for the whole file.</param>
+    public JsonSecsGemSettings(string path, string? section = null)
     {
         _path = Path.GetFullPath(path);
-        _file = File.Exists(_path)
-            ? JsonSerializer.Deserialize<SettingsFile>(File.ReadAllText(_path), JsonOptions) ?? new SettingsFile()
-            : new SettingsFile();
+        _section = section;
+        JsonNode? node = ReadFile();
+        _file = (section is null ? node : node?[section])?.Deserialize<SettingsFile>(JsonOptions) ?? new SettingsFile();
     }
 
     public SecsGemOptions LoadOptions()
@@ -157,9 +161,22 @@ public sealed class JsonSecsGemSettings : ISecsGemSettings
     private void Write()
     {
         Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
-        File.WriteAllText(_path + ".tmp", JsonSerializer.Serialize(_file, JsonOptions));
+        JsonNode content = JsonSerializer.SerializeToNode(_file, JsonOptions)!;
+        if (_section is not null)
+        {
+            JsonNode root = ReadFile() ?? new JsonObject();
+            root[_section] = content;
+            content = root;
+        }
+
+        File.WriteAllText(_path + ".tmp", content.ToJsonString(JsonOptions));
         File.Move(_path + ".tmp", _path, overwrite: true);
     }
+
+    private JsonNode? ReadFile()
+        => File.Exists(_path)
+            ? JsonNode.Parse(File.ReadAllText(_path), documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })
+            : null;
 
     private sealed class SettingsFile
     {

@@ -11,7 +11,7 @@ using BRAVANIA.SecsGem.Hsms;
 namespace BRAVANIA.SecsGem.Gem.Services;
 
 /// <summary>
-/// SECS/GEM 插件入口：按 SecsGem:SettingsFile 读取 SECS/GEM 设置，为每个启用的连接建立会话状态、
+/// SECS/GEM 插件入口：从程序设置文件的 SecsGem 段读取 SECS/GEM 设置，为每个启用的连接建立会话状态、
 /// Host 动态状态、HSMS 会话、消息处理器、通信与控制状态机和会话上下文，再建立会话管理器、发送器与
 /// 事件报告发布器；启动时连接（被动监听 / 主动连接），停止时断开。
 /// </summary>
@@ -39,16 +39,10 @@ public sealed class SecsGemPluginEntry : IPluginEntry
     public Task InitializeAsync(ILifetimeScope scope, CancellationToken ct)
     {
         _log = scope.Resolve<ILogService>();
-        IConfigService config = scope.Resolve<IConfigService>();
-        string settingsFile = config.Bind<SecsGemPluginOptions>().SettingsFile;
-        if (config is JsonConfigService jsonConfig)
-        {
-            settingsFile = Path.Combine(jsonConfig.BaseDirectory, settingsFile);
-        }
-
-        var settings = new JsonSecsGemSettings(settingsFile);
+        string settingsFile = scope.Resolve<JsonConfigService>().FilePath;
+        var settings = new JsonSecsGemSettings(settingsFile, "SecsGem");
         List<SecsGemConnectionOptions> enabled = settings.LoadConnectionOptions().Where(connection => connection.Enabled).ToList();
-        _log.Info($"[SecsGem] 设置文件: {Path.GetFullPath(settingsFile)}，启用连接 {enabled.Count} 个");
+        _log.Info($"[SecsGem] 设置: {settingsFile} (SecsGem)，启用连接 {enabled.Count} 个");
         if (enabled.Count == 0)
         {
             return Task.CompletedTask;

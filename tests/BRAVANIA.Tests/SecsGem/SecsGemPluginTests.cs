@@ -190,7 +190,8 @@ public sealed class SecsGemPluginTests : IDisposable
         };
         TestHost.Settings(_dir.Path, options, connection);
         string settingsPath = Path.Combine(_dir.Path, "bravania.json");
-        File.WriteAllText(settingsPath, """{ "Host": { "LogLevel": "Error" }, "SecsGem": { "SettingsFile": "secsgem.json" } }""");
+        string secsGem = File.ReadAllText(Path.Combine(_dir.Path, "secsgem.json"));
+        File.WriteAllText(settingsPath, $$"""{ "Host": { "LogLevel": "Error" }, "SecsGem": {{secsGem}} }""");
         _program = new BRAVANIAHost(settingsPath, typeof(SecsGemPluginEntry).Assembly);
         await _program.StartAsync();
     }
