@@ -62,8 +62,7 @@ public sealed class JsonConfigService : IConfigService
 
             parent[keys[^1]] = JToken.FromObject(value);
             _root[ConfigSchemaVersions.FieldName] = SchemaVersion;
-            File.WriteAllText(_path + ".tmp", _root.ToString());
-            File.Move(_path + ".tmp", _path, overwrite: true);
+            new JsonStore().WriteAtomic(_path, _root);
             callbacks = _watchers.Where(w => w.Type == typeof(T)).Select(w => w.Callback).ToList();
         }
 
