@@ -26,8 +26,8 @@ public class SerialPortChannel : ICommunicationChannel
     private readonly SemaphoreSlim _sendLock = new(1, 1);
     private readonly FailureLogGate _receiveFailureGate = new();
     /// <summary>
-    /// Allows only one request/reply exchange at a time; SendAsync calls made outside it can still
-    /// slip between its send and its read.
+    /// Allows only one request/reply exchange at a time, and the receive loop reads only while it
+    /// is free; SendAsync calls made outside it can still slip between its send and its read.
     /// </summary>
     private readonly SemaphoreSlim _receiveLock = new(1, 1);
     /// <summary>
@@ -88,14 +88,13 @@ public class SerialPortChannel : ICommunicationChannel
             // Open blocks, so it runs on the thread pool; the token only stops the task before it
             // starts and cannot abort an open already in progress.
             await Task.Run(() => _serialPort.Open(), cancellationToken);
+            // Connected is set before the loop starts, so the loop's first IsConnected check sees it.
+            ChangeState(ConnectionState.Connected);
             _receiveCts = new CancellationTokenSource();
             // The receive loop is fire-and-forget and stops when its token is cancelled or
             // IsConnected turns false.
             _ = Task.Run(() => ReceiveLoopAsync(_receiveCts.Token), _receiveCts.Token);
 
-            // Connected is set after the loop starts; the loop's first IsConnected check may run
-            // before this, see it false, and exit at once.
-            ChangeState(ConnectionState.Connected);
             _logger?.LogInformation("串口 {PortName} 连接成功 - {BaudRate},{DataBits},{Parity},{StopBits}",
                 _config.PortName, _config.BaudRate, _config.DataBits, _config.Parity, _config.StopBits);
             return true;
@@ -211,8 +210,8 @@ public class SerialPortChannel : ICommunicationChannel
             {
                 while (!cts.Token.IsCancellationRequested)
                 {
-                    // The background receive loop polls the same port, so it may take some of the
-                    // reply bytes and raise them through DataReceived instead.
+                    // The background receive loop leaves the port alone while _receiveLock is held,
+                    // so every reply byte comes here.
                     if (_serialPort.BytesToRead > 0)
                     {
                         var bytesRead = await Task.Run(() => _serialPort.Read(buffer, 0, Math.Min(buffer.Length, _serialPort.BytesToRead)), cts.Token);
@@ -261,18 +260,32 @@ public class SerialPortChannel : ICommunicationChannel
         {
             try
             {
-                if (_serialPort?.BytesToRead > 0)
+                // The port is read only while no exchange holds _receiveLock; DataReceived is raised
+                // after the lock is released, so a handler may start an exchange itself.
+                byte[]? data = null;
+                if (_receiveLock.Wait(0))
                 {
-                    // Reads at most BytesToRead bytes, so Read does not block waiting for more and
-                    // hit ReadTimeout.
-                    var bytesRead = await Task.Run(() => _serialPort.Read(buffer, 0, Math.Min(buffer.Length, _serialPort.BytesToRead)), cancellationToken);
-                    if (bytesRead > 0)
+                    try
                     {
-                        var data = new byte[bytesRead];
-                        Array.Copy(buffer, data, bytesRead);
-                        OnDataReceived(data);
+                        if (_serialPort?.BytesToRead > 0)
+                        {
+                            // Reads at most BytesToRead bytes, so Read does not block waiting for more and
+                            // hit ReadTimeout.
+                            var bytesRead = await Task.Run(() => _serialPort.Read(buffer, 0, Math.Min(buffer.Length, _serialPort.BytesToRead)), cancellationToken);
+                            if (bytesRead > 0)
+                            {
+                                data = new byte[bytesRead];
+                                Array.Copy(buffer, data, bytesRead);
+                            }
+                        }
+                    }
+                    finally
+                    {
+                        _receiveLock.Release();
                     }
                 }
+                if (data != null)
+                    OnDataReceived(data);
 
                 // The 10 ms poll interval sets how late a delivery can be; every byte becomes one
                 // DataReceived call per poll.

@@ -12,42 +12,46 @@ public class ChannelTests
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
     [Fact]
-    public async Task SerialChannelRaisesIncomingBytesAndReturnsThePeersAnswer()
+    public async Task SerialChannelReturnsEachAnswerAndRaisesOnlyUnsolicitedBytes()
     {
         using var pty = new PtyPair();
         using var device = pty.OpenDevice();
         using var channel = new SerialPortChannel(new SerialPortConfig { PortName = pty.ProgramPath });
         var received = new StringBuilder();
-        var hello = new TaskCompletionSource();
-        using var release = new ManualResetEventSlim();
+        var arrived = new SemaphoreSlim(0);
         channel.DataReceived += (_, e) =>
         {
-            lock (received) { if (received.Append(Encoding.ASCII.GetString(e.Data)).Length < 5) return; }
-            hello.TrySetResult();
-            // The receive loop and SendAndReceiveAsync poll the same port (left as it is): holding the
-            // loop here leaves the reply below to SendAndReceiveAsync.
-            release.Wait(Wait);
+            lock (received) received.Append(Encoding.ASCII.GetString(e.Data));
+            arrived.Release();
         };
-
-        Assert.True(await channel.ConnectAsync());
-        device.Write("HELLO");
-        await hello.Task.WaitAsync(Wait);
-        Assert.Equal("HELLO", received.ToString());
-
         var peer = Task.Factory.StartNew(() =>
         {
             var buffer = new byte[6];
-            for (int n = 0; n < 6;) n += device.Read(buffer, n, 6 - n);
-            Array.Reverse(buffer);
-            device.Write(buffer, 0, 6);
+            for (int i = 0; i < 20; i++)
+            {
+                for (int n = 0; n < 6;) n += device.Read(buffer, n, 6 - n);
+                Array.Reverse(buffer);
+                device.Write(buffer, 0, 6);
+            }
         }, TaskCreationOptions.LongRunning);
-        var reply = await channel.SendAndReceiveAsync("ABC123"u8.ToArray(), 2000);
-        await peer.WaitAsync(Wait);
-        Assert.Equal("321CBA", Encoding.ASCII.GetString(reply!));
-        release.Set();
 
-        await channel.DisconnectAsync();
-        Assert.False(channel.IsConnected);
+        // Unsolicited bytes raise DataReceived after every connect; answers go to the exchange only.
+        for (int cycle = 0; cycle < 20; cycle++)
+        {
+            Assert.True(await channel.ConnectAsync());
+            device.Write("HELLO");
+            while (received.Length < 5) Assert.True(await arrived.WaitAsync(Wait));
+            lock (received) { Assert.Equal("HELLO", received.ToString()); received.Clear(); }
+            for (int i = 0; cycle == 0 && i < 20; i++)
+            {
+                var reply = await channel.SendAndReceiveAsync(Encoding.ASCII.GetBytes($"ABC{i:D3}"), 2000);
+                Assert.Equal($"{i % 10}{i / 10 % 10}0CBA", Encoding.ASCII.GetString(reply!));
+            }
+            await channel.DisconnectAsync();
+            Assert.False(channel.IsConnected);
+            Assert.Equal("", received.ToString());
+        }
+        await peer.WaitAsync(Wait);
     }
 
     [Fact]
