@@ -11,6 +11,7 @@ public class FlowResourceReferenceTests
     private static readonly ResourceRef Out = new(ResourceKind.DigitalOut, Guid.Parse("22222222-2222-2222-2222-222222222222"));
     private static readonly ResourceRef Global = new(ResourceKind.Variable, Guid.NewGuid());
     private static readonly ResourceRef FlowVar = new(ResourceKind.FlowVariable, Guid.NewGuid());
+    private static readonly ResourceRef Heater = new(ResourceKind.AnalogOut, Guid.NewGuid());
 
     private sealed class Catalog(params ResourceRef[] known) : IResourceCatalog
     {
@@ -55,7 +56,7 @@ public class FlowResourceReferenceTests
         using var temp = new TempDir();
         var storage = FlowProjectStorageTests.CreateStorage(temp.Path, new TestLog());
         var scanner = new FlowResourceReferenceScanner();
-        var flow = CreateFlow(new VarRef { Ref = Global });
+        var flow = CreateFlow(Heater);
         var project = new FlowProject { Name = "Refs", Stations = [new FlowStation { Name = "ST1", Flows = [flow] }] };
         var before = scanner.Scan(flow);
 
@@ -63,9 +64,10 @@ public class FlowResourceReferenceTests
         var loaded = storage.LoadProject(project.Path)!.Stations[0].Flows[0];
 
         Assert.Equal(before, scanner.Scan(loaded));
-        Assert.Equal(Out, Assert.Single(scanner.FindMissingExternalReferences(loaded, new Catalog(Axis, FlowVar))).Resource);
+        Assert.Equal([Out, Heater], scanner.FindMissingExternalReferences(loaded, new Catalog(Axis, FlowVar)).Select(m => m.Resource));
         var to3 = new ResourceRef(ResourceKind.Axis, Guid.NewGuid());
-        Assert.Equal(1, scanner.RebindResourceReferences(loaded, new Dictionary<ResourceRef, ResourceRef> { [Axis] = to3 }));
-        Assert.Equal(to3, scanner.Scan(loaded)[0].Resource);
+        var to5 = new ResourceRef(ResourceKind.AnalogOut, Guid.NewGuid());
+        Assert.Equal(2, scanner.RebindResourceReferences(loaded, new Dictionary<ResourceRef, ResourceRef> { [Axis] = to3, [Heater] = to5 }));
+        Assert.Equal([to3, Out, to5, FlowVar], scanner.Scan(loaded).Select(r => r.Resource));
     }
 }

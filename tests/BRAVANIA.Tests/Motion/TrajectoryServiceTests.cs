@@ -14,7 +14,8 @@ public class TrajectoryServiceTests
     {
         using var dir = new TempDir();
         var service = Service(dir);
-        var t1 = new Traj { Name = "T1", Points = { new TrajectoryPoint { Positions = { [0] = 10, [4] = 5 } } } };
+        var axis = new BRAVANIA.Core.Resources.ResourceRef(BRAVANIA.Core.Resources.ResourceKind.Axis, Guid.NewGuid());
+        var t1 = new Traj { Name = "T1", Points = { new TrajectoryPoint { Positions = { [0] = 10, [4] = 5 } } }, AxisBindings = { ["x"] = axis } };
         service.AddTrajectory(t1);
         service.AddTrajectory(new Traj { Name = "T2" });
         Assert.Equal(["x", "x1"], t1.AxisCodes);
@@ -26,6 +27,7 @@ public class TrajectoryServiceTests
         reloaded.Load();
         Assert.Equal(t1.TrajId, reloaded.GetTrajectory("t1")!.TrajId);
         Assert.Equal(10, reloaded.GetTrajectory("T1")!.Points[0].GetPosition("x", 0));
+        Assert.Equal(axis, reloaded.GetTrajectory("T1")!.AxisBindings["x"]);
 
         reloaded.UpdateTrajectory(new Traj { Name = "T1-renamed", TrajId = t1.TrajId });
         Assert.Equal(["T1-renamed", "T2"], reloaded.ListTrajectories().Select(t => t.Name));

@@ -7,11 +7,13 @@ namespace BRAVANIA.Flow.Abstractions.Values;
 
 /// <summary>
 /// 节点参数值的 JSON 形式：带 "$kind" 标记，保存再加载后仍是同一种参数值。
-/// 资源写为 {"$kind":"Resource","kind":"&lt;ResourceKind&gt;","id":"&lt;guid&gt;"}，即 FlowResourceReferenceScanner 读取的形式。
+/// 资源写为 {"$kind":"Resource","kind":"&lt;ResourceKind&gt;","id":"&lt;guid&gt;"}，即 FlowResourceReferenceScanner 读取的形式；
+/// <see cref="ResourceRef"/> 本身也写读为这一形式。
 /// </summary>
 public sealed class ParamValueJsonConverter : JsonConverter
 {
-    public override bool CanConvert(Type objectType) => typeof(ParamValue).IsAssignableFrom(objectType);
+    public override bool CanConvert(Type objectType)
+        => typeof(ParamValue).IsAssignableFrom(objectType) || (Nullable.GetUnderlyingType(objectType) ?? objectType) == typeof(ResourceRef);
 
     public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)
     {
@@ -20,6 +22,7 @@ public sealed class ParamValueJsonConverter : JsonConverter
         JObject obj = value switch
         {
             ResourceValue r => WriteResource(r.Ref),
+            ResourceRef r => WriteResource(r),
             VarRef v => new JObject
             {
                 ["$kind"] = "Var", ["Ref"] = WriteResource(v.Ref), ["Path"] = v.Path, ["VarType"] = v.VarType.ToString()
@@ -44,7 +47,7 @@ public sealed class ParamValueJsonConverter : JsonConverter
         switch ((string?)obj["$kind"])
         {
             case "Resource":
-                return ResourceValue.Of(ReadResource(obj));
+                return typeof(ParamValue).IsAssignableFrom(objectType) ? ResourceValue.Of(ReadResource(obj)) : ReadResource(obj);
             case "Var":
                 return new VarRef
                 {
