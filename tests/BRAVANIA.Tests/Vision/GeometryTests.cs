@@ -26,9 +26,9 @@ public class GeometryTests
         var (x, y) = Ellipse(50, 30, 20, 10, 0);
         var ellipse = EllipseFitting.FitEllipse(x, y)!;
         Assert.Equal((50, 30, 20, 10), (Math.Round(ellipse.CenterX, 4), Math.Round(ellipse.CenterY, 4), Math.Round(ellipse.MajorAxis, 4), Math.Round(ellipse.MinorAxis, 4)));
-        (x, y) = Ellipse(100, 80, 30, 12, 0.5);
+        (x, y) = Ellipse(640, 480, 200, 150, 0.5);
         ellipse = EllipseFitting.FitEllipse(x, y)!;
-        Assert.Equal((100, 80, 30, 12), (Math.Round(ellipse.CenterX, 3), Math.Round(ellipse.CenterY, 3), Math.Round(ellipse.MajorAxis, 3), Math.Round(ellipse.MinorAxis, 3)));
+        Assert.Equal((640, 480, 200, 150, 0.5), (Math.Round(ellipse.CenterX, 4), Math.Round(ellipse.CenterY, 4), Math.Round(ellipse.MajorAxis, 4), Math.Round(ellipse.MinorAxis, 4), Math.Round((ellipse.Angle + 2 * Math.PI) % Math.PI, 6)));
 
         var measurement = new ManagedGeometryMeasurement();
         Assert.Equal(5, measurement.MeasureDistance(new VisionPoint(0, 0), new VisionPoint(3, 4)).Distance);

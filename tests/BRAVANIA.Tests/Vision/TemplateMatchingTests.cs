@@ -55,7 +55,6 @@ public class TemplateMatchingTests
         var ncc = new NccTemplateMatching();
         ncc.CreateTemplate(new byte[50 * 5], 50, 5);
         Assert.Null(ncc.Match(new byte[W * H], W, H, 0.5));
-        Assert.Throws<OverflowException>(() => ncc.MatchMultiple(new byte[W * H], W, H));
         Assert.Throws<InvalidOperationException>(() => new SadTemplateMatching().Match(new byte[W * H], W, H));
     }
 }

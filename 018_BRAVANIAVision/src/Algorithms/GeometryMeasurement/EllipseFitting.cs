@@ -172,10 +172,11 @@ public static class EllipseFitting
         double E = coeffs[4];
         double F = coeffs[5];
 
-        // det is b² − 4ac, which is negative for an ellipse. Values near zero are rejected because
+        // det is b² − 4ac, which is negative for an ellipse. Values near zero, measured against the
+        // size of A, B and C so that the coordinates' scale does not matter, are rejected because
         // the center formula divides by det.
         double det = B * B - 4 * A * C;
-        if (Math.Abs(det) < 1e-10)
+        if (Math.Abs(det) < 1e-10 * (A * A + B * B + C * C))
             return false;
 
         cx = (2 * C * D - B * E) / det;
@@ -197,7 +198,7 @@ public static class EllipseFitting
         a = Math.Max(Math.Abs(aTerm), Math.Abs(bTerm));
         b = Math.Min(Math.Abs(aTerm), Math.Abs(bTerm));
 
-        angle = Math.Abs(B) < 1e-10 ? 0 : 
+        angle = Math.Abs(B) < 1e-10 * (Math.Abs(A) + Math.Abs(C)) ? 0 : 
                 Math.Atan2(C - A - Math.Sqrt((A - C) * (A - C) + B * B), B);
 
         return true;
