@@ -64,20 +64,21 @@ public static class SecsMessageFormatter
                 .Append(item.Items.Count.ToString(CultureInfo.InvariantCulture));
 
             // An empty list closes on the same line as "<L,0>" and skips the indented closing
-            // bracket.
+            // bracket; like any other item it then gets the newline below.
             if (item.Items.Count == 0)
             {
                 _ = builder.Append('>');
-                return;
             }
-
-            _ = builder.AppendLine();
-            for (var index = 0; index < item.Items.Count; index++)
+            else
             {
-                AppendItem(builder, item.Items[index], depth + 1, index == item.Items.Count - 1);
-            }
+                _ = builder.AppendLine();
+                for (var index = 0; index < item.Items.Count; index++)
+                {
+                    AppendItem(builder, item.Items[index], depth + 1, index == item.Items.Count - 1);
+                }
 
-            _ = builder.Append(indent).Append('>');
+                _ = builder.Append(indent).Append('>');
+            }
         }
         else
         {

@@ -64,8 +64,10 @@ public sealed class SecsGemPluginEntry : IPluginEntry
             new Lazy<ISecsGemMessageSender>(() => sender!),
             primaryState,
             new Lazy<ISecsGemSession>(() => contexts[0].Session));
-        foreach (SecsGemConnectionOptions options in enabled)
+        foreach (SecsGemConnectionOptions connectionOptions in enabled)
         {
+            // The session sends with Options.DeviceId, the device id the handlers accept.
+            SecsGemConnectionOptions options = connectionOptions with { DeviceId = settings.LoadOptions().DeviceId };
             SecsGemSessionState sessionState = contexts.Count == 0 ? primaryState : new SecsGemSessionState();
             var hostDynamicState = new SecsGemHostDynamicState();
             var handler = new SecsGemMessageHandler(settings, registry, errorReplyFactory, runtimeState, sessionState, hostDynamicState, prompt, processProgramStore, spoolService, repository, publisher);

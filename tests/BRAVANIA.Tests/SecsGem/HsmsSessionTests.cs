@@ -166,10 +166,10 @@ internal sealed class TestHost : IDisposable
     }
 
     /// <summary>Sends a primary with W set and returns the frame answering it.</summary>
-    public async Task<HsmsFrame> RequestAsync(byte stream, byte function, SecsItem? body = null)
+    public async Task<HsmsFrame> RequestAsync(byte stream, byte function, SecsItem? body = null, ushort deviceId = 0)
     {
         uint systemBytes = ++_systemBytes;
-        await SendAsync(new HsmsFrame(SecsHeader.Data(0, stream, function, true, systemBytes), body));
+        await SendAsync(new HsmsFrame(SecsHeader.Data(deviceId, stream, function, true, systemBytes), body));
         return await ReadReplyAsync(systemBytes);
     }
 

@@ -139,20 +139,25 @@ public sealed class SecsGemPluginTests : IDisposable
     }
 
     [Fact]
-    public async Task ActiveConnectionEstablishesCommunicationsItself()
+    public async Task ActiveConnectionEstablishesCommunicationsItselfWithTheOptionsDeviceId()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        await StartProgramAsync(new SecsGemConnectionOptions { Port = ((IPEndPoint)listener.LocalEndpoint).Port, AutoEnable = true });
+        await StartProgramAsync(new SecsGemConnectionOptions { Port = ((IPEndPoint)listener.LocalEndpoint).Port, AutoEnable = true }, deviceId: 5);
         using var link = await TestHost.AcceptAsync(listener);
         listener.Stop();
 
         var select = await link.ReadAsync();
         await link.SendAsync(new HsmsFrame(select!.Header with { SType = HsmsMessageType.SelectRsp }, null));
         var request = await link.ReadAsync();
-        Assert.Equal(((1, 13), List(Ascii("EQMODEL"), Ascii("V1.0.0"))), (TestHost.Code(request!), request!.Body));
-        await link.SendAsync(new HsmsFrame(SecsHeader.Data(0, 1, 14, false, request.Header.SystemBytes), List(Binary(0), List())));
+        Assert.Equal(((1, 13), 5, List(Ascii("EQMODEL"), Ascii("V1.0.0"))), (TestHost.Code(request!), request!.Header.DeviceId, request!.Body));
+        await link.SendAsync(new HsmsFrame(SecsHeader.Data(5, 1, 14, false, request.Header.SystemBytes), List(Binary(0), List())));
         await TestHost.WaitUntil(() => Entry.SessionManager!.GetPrimarySession().SessionState.CommunicationState == GemCommunicationState.Communicating);
+
+        Assert.Equal((18, 10), TestHost.Code(await link.RequestAsync(18, 9, Ascii("LP1"), deviceId: 5)));
+        var report = Assert.Single(link.Others);
+        Assert.Equal(((6, 11), 5), (TestHost.Code(report), report.Header.DeviceId));
+        Assert.Equal((9, 1), TestHost.Code(await link.RequestAsync(1, 1)));
     }
 
     public void Dispose()
@@ -179,10 +184,11 @@ public sealed class SecsGemPluginTests : IDisposable
         return _link;
     }
 
-    private async Task StartProgramAsync(SecsGemConnectionOptions connection)
+    private async Task StartProgramAsync(SecsGemConnectionOptions connection, ushort deviceId = 0)
     {
         var options = new SecsGemOptions
         {
+            DeviceId = deviceId,
             SpoolingEnabled = true,
             ProcessProgramFolderPath = Path.Combine(_dir.Path, "programs"),
             EquipmentConstants = [new() { EcId = 3001, Name = "Setpoint", Units = "C", DefaultValue = "10", CurrentValue = "10", MinimumValue = "0", MaximumValue = "100" }],
