@@ -50,7 +50,8 @@ public static class SecsMessageFormatter
 
     /// <summary>
     /// Writes one item and leaves the cursor at the end of its line; a newline is added after every
-    /// item except the last in its parent, so the parent's closing bracket lands on its own line.
+    /// item except the last in its parent, and a list writes one after its last child, so its closing
+    /// bracket lands on its own line.
     /// </summary>
     private static void AppendItem(StringBuilder builder, SecsItem item, int depth, bool isLast)
     {
@@ -77,7 +78,7 @@ public static class SecsMessageFormatter
                     AppendItem(builder, item.Items[index], depth + 1, index == item.Items.Count - 1);
                 }
 
-                _ = builder.Append(indent).Append('>');
+                _ = builder.AppendLine().Append(indent).Append('>');
             }
         }
         else

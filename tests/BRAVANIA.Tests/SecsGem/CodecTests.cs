@@ -28,7 +28,7 @@ public class CodecTests
     [Fact]
     public void MessageTextShowsTheItemTree()
     {
-        var text = SecsMessageFormatter.FormatMessage("SEND", SecsMessage.Create(0, 1, 3, true, 4, SecsItem.List(SecsItem.U4(1001), SecsItem.List(), SecsItem.U4(1002))));
-        Assert.Equal("SEND S1F3 W SystemBytes=4:\n    <L,3\n        <U4,1 1001>\n        <L,0>\n        <U4,1 1002>    >", text.ReplaceLineEndings("\n"));
+        var text = SecsMessageFormatter.FormatMessage("SEND", SecsMessage.Create(0, 1, 3, true, 4, SecsItem.List(SecsItem.List(SecsItem.U4(1)), SecsItem.List(), SecsItem.Ascii("X"))));
+        Assert.Equal("SEND S1F3 W SystemBytes=4:\n    <L,3\n        <L,1\n            <U4,1 1>\n        >\n        <L,0>\n        <A,1 'X'>\n    >", text.ReplaceLineEndings("\n"));
     }
 }

@@ -29,6 +29,9 @@ public class GeometryTests
         (x, y) = Ellipse(640, 480, 200, 150, 0.5);
         ellipse = EllipseFitting.FitEllipse(x, y)!;
         Assert.Equal((640, 480, 200, 150, 0.5), (Math.Round(ellipse.CenterX, 4), Math.Round(ellipse.CenterY, 4), Math.Round(ellipse.MajorAxis, 4), Math.Round(ellipse.MinorAxis, 4), Math.Round((ellipse.Angle + 2 * Math.PI) % Math.PI, 6)));
+        (x, y) = Ellipse(300, 200, 40, 120, 0);
+        ellipse = EllipseFitting.FitEllipse(x, y)!;
+        Assert.Equal((120, 40, Math.Round(Math.PI / 2, 6)), (Math.Round(ellipse.MajorAxis, 4), Math.Round(ellipse.MinorAxis, 4), Math.Round((ellipse.Angle + 2 * Math.PI) % Math.PI, 6)));
 
         var measurement = new ManagedGeometryMeasurement();
         Assert.Equal(5, measurement.MeasureDistance(new VisionPoint(0, 0), new VisionPoint(3, 4)).Distance);

@@ -198,7 +198,7 @@ public static class EllipseFitting
         a = Math.Max(Math.Abs(aTerm), Math.Abs(bTerm));
         b = Math.Min(Math.Abs(aTerm), Math.Abs(bTerm));
 
-        angle = Math.Abs(B) < 1e-10 * (Math.Abs(A) + Math.Abs(C)) ? 0 : 
+        angle = Math.Abs(B) < 1e-10 * (Math.Abs(A) + Math.Abs(C)) ? (A <= C ? 0 : -Math.PI / 2) : 
                 Math.Atan2(C - A - Math.Sqrt((A - C) * (A - C) + B * B), B);
 
         return true;
