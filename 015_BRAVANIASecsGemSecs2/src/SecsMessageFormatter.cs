@@ -50,8 +50,7 @@ public static class SecsMessageFormatter
 
     /// <summary>
     /// Writes one item and leaves the cursor at the end of its line; a newline is added after every
-    /// item except the last in its parent, and a list writes one after its last child, so its closing
-    /// bracket lands on its own line.
+    /// item except the message body, so a list's closing bracket lands on its own line.
     /// </summary>
     private static void AppendItem(StringBuilder builder, SecsItem item, int depth, bool isLast)
     {
@@ -75,10 +74,10 @@ public static class SecsMessageFormatter
                 _ = builder.AppendLine();
                 for (var index = 0; index < item.Items.Count; index++)
                 {
-                    AppendItem(builder, item.Items[index], depth + 1, index == item.Items.Count - 1);
+                    AppendItem(builder, item.Items[index], depth + 1, isLast: false);
                 }
 
-                _ = builder.AppendLine().Append(indent).Append('>');
+                _ = builder.Append(indent).Append('>');
             }
         }
         else
