@@ -37,7 +37,8 @@ namespace BRAVANIA.Flow.Abstractions
 
         /// <summary>
         /// Order matters here. Required is checked first, so a group that contains "Motion" wins
-        /// even over an entry in NoneGroups. None groups are checked before the Optional tokens, so
+        /// even over an entry in NoneGroups, while "Process" inside a NoneGroups entry such as
+        /// "Data Processing" does not. None groups are checked before the Optional tokens, so
         /// "SetVariable" in group "Variable" stays None. Anything unmatched gets None.
         /// </summary>
         public static FlowNodeSafetyPolicy Infer(string nodeType, string group)
@@ -45,7 +46,7 @@ namespace BRAVANIA.Flow.Abstractions
             // These are substring checks. A group such as "Motion Control" or a NodeType such as
             // "ProcessStep" yields Required.
             if (ContainsAny(group, "运动控制", "Motion Control", "Motion") ||
-                ContainsAny(group, "Process", "制程", "工艺") ||
+                (ContainsAny(group, "Process", "制程", "工艺") && !MatchesAny(group, NoneGroups)) ||
                 ContainsAny(nodeType, "Process", "制程", "工艺"))
                 return FlowNodeSafetyPolicy.Required;
             if (MatchesAny(group, NoneGroups)) return FlowNodeSafetyPolicy.None;

@@ -16,7 +16,7 @@ public sealed class NodeMetadataCatalog : INodeMetadataCatalog
 {
     private readonly ConcurrentDictionary<string, NodeDescriptor> _byNodeType = new(StringComparer.Ordinal);
     private readonly ConcurrentDictionary<Type, NodeDescriptor> _byClrType = new();
-    private readonly HashSet<Assembly> _scanned = new();
+    private readonly ConcurrentDictionary<Assembly, byte> _scanned = new();
 
     /// <summary>
     /// Returns a snapshot array, so callers can enumerate it while other threads keep registering.
@@ -44,7 +44,7 @@ public sealed class NodeMetadataCatalog : INodeMetadataCatalog
         {
             // Each assembly is scanned at most once per catalog. Passing the same assembly again
             // is a no-op.
-            if (!_scanned.Add(asm)) continue;
+            if (!_scanned.TryAdd(asm, 0)) continue;
             foreach (var type in SafeGetTypes(asm))
             {
                 // Only concrete FlowNodeBase subclasses can be instantiated. Abstract bases are

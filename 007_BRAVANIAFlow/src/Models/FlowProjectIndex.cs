@@ -1,7 +1,7 @@
 namespace BRAVANIA.Flow.Models;
 
 /// <summary>
-/// 项目文件夹中 project.json 的内容：项目信息与各工站的流程文件列表。
+/// 项目文件夹中 project.json 的内容：项目信息、各工站与设备级流程的文件列表、信号-流程映射。
 /// </summary>
 public class FlowProjectIndex
 {
@@ -15,4 +15,6 @@ public class FlowProjectIndex
     public string MainFlowName { get; set; } = FlowUiDefaults.MainFlowName;
     public List<string> OpenTabs { get; set; } = new();
     public List<FlowStationIndex> Stations { get; set; } = new();
+    public List<string> DeviceFlowFiles { get; set; } = new();
+    public List<FlowTriggerMapping> Triggers { get; set; } = new();
 }

@@ -76,17 +76,19 @@ public class FlowProjectStorageService
             var variablesDir = Path.Combine(dir, "variables");
             _fileStorageService.EnsureDirectory(variablesDir);
 
-            // Filled in station and flow order; BuildIndex relies on that same order to assign
-            // files back to stations.
+            // Filled in station and flow order, device flows last; BuildIndex relies on that same
+            // order to assign files back to stations and device flows.
             var allFlowFiles = new List<string>();
             // 1. 保存所有流程文件
             SaveStationFlows(project.Stations, flowsDir, allFlowFiles);
-            // 1a. 保存全局变量文件
+            // 设备级流程在工站流程之后保存，文件名与之一并去重
+            SaveStationFlows([new FlowStation { Flows = project.DeviceFlows }], flowsDir, allFlowFiles);
+            // 1a. 保存全局变量文件（没有变量组时删除旧文件，加载时不再带回旧变量）
+            var globalVarsPath = Path.Combine(variablesDir, "global.vars.json");
             if (project.GlobalVariables.Count > 0)
-            {
-                var globalVarsPath = Path.Combine(variablesDir, "global.vars.json");
                 _jsonStore.WriteAtomic(globalVarsPath, project.GlobalVariables);
-            }
+            else
+                _fileStorageService.SafeDeleteFile(globalVarsPath);
             // 2. 构建 project.json 索引
             var index = BuildIndex(project, allFlowFiles);
             var indexPath = Path.Combine(dir, "project.json");
@@ -129,6 +131,7 @@ public class FlowProjectStorageService
             ModifiedAt = index.ModifiedAt,
             MainFlowName = index.MainFlowName,
             OpenTabs = index.OpenTabs,
+            Triggers = index.Triggers,
         };
 
         var flowsDir = Path.Combine(projectDir, "flows");
@@ -157,6 +160,14 @@ public class FlowProjectStorageService
             }
 
             project.Stations.Add(station);
+        }
+
+        // 读取设备级流程文件
+        foreach (var flowFile in index.DeviceFlowFiles)
+        {
+            var flow = LoadFlowFile(Path.Combine(flowsDir, flowFile));
+            if (flow != null)
+                project.DeviceFlows.Add(flow);
         }
 
         // Applied after all stations are built, so projects saved without these defaults get them
@@ -228,10 +239,11 @@ public class FlowProjectStorageService
             ModifiedAt = DateTime.Now,
             MainFlowName = project.MainFlowName,
             OpenTabs = project.OpenTabs,
+            Triggers = project.Triggers,
         };
 
-        // One shared counter over all stations works because SaveStationFlows added exactly one
-        // file per flow in this same order.
+        // One shared counter over all stations and then the device flows works because
+        // SaveStationFlows added exactly one file per flow in this same order.
         int flowIdx = 0;
         foreach (var station in project.Stations)
         {
@@ -252,6 +264,12 @@ public class FlowProjectStorageService
             }
 
             index.Stations.Add(stIndex);
+        }
+
+        foreach (var flow in project.DeviceFlows)
+        {
+            if (flowIdx < allFlowFiles.Count)
+                index.DeviceFlowFiles.Add(allFlowFiles[flowIdx++]);
         }
 
         return index;

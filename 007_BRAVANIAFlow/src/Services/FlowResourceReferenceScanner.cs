@@ -249,6 +249,10 @@ public sealed class FlowResourceReferenceScanner
                 return RebindJObject(jObject, replacements, visited);
             case JArray jArray:
                 return RebindJArray(jArray, replacements, visited);
+            // A JSON string value holding embedded JSON is rewritten in place, as Scan reads it.
+            case JValue jValue when RebindJsonString(jValue.Value as string, replacements, out var json):
+                jValue.Value = json;
+                return true;
             case string text:
                 return RebindJsonString(text, replacements, out rebound);
         }
@@ -359,7 +363,7 @@ public sealed class FlowResourceReferenceScanner
         {
             // Items of plain enumerables cannot be replaced, so only changes made in place count;
             // a string or ResourceRef item stays as it was.
-            if (item != null && RebindValue(item, replacements, visited, out _))
+            if (item != null && RebindValue(item, replacements, visited, out var rebound) && ReferenceEquals(item, rebound))
                 changed = true;
         }
         return changed;
@@ -376,10 +380,13 @@ public sealed class FlowResourceReferenceScanner
             if (!property.CanRead || property.GetIndexParameters().Length != 0) continue;
             var current = property.GetValue(value);
             if (!RebindValue(current, replacements, visited, out var rebound)) continue;
-            // Read-only properties still count as changed when the change happened in place inside
-            // the current object.
-            if (property.CanWrite && !ReferenceEquals(current, rebound))
+            // Read-only properties count as changed only when the change happened in place inside
+            // the current object; a new value they cannot take is left out.
+            if (!ReferenceEquals(current, rebound))
+            {
+                if (!property.CanWrite) continue;
                 property.SetValue(value, rebound);
+            }
             changed = true;
         }
         return changed;

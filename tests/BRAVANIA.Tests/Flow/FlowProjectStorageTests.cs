@@ -53,6 +53,28 @@ public class FlowProjectStorageTests
     }
 
     [Fact]
+    public void DeviceFlowsAndTriggersLoadBack()
+    {
+        using var temp = new TempDir();
+        var storage = CreateStorage(temp.Path, new TestLog());
+        var init = new FlowDefinition { Name = "Main", Category = FlowCategory.Init };
+        var project = new FlowProject
+        {
+            Name = "Dev",
+            DeviceFlows = [init],
+            Stations = [new FlowStation { Name = "ST1", Flows = [new FlowDefinition { Name = "Main" }] }],
+            Triggers = [new FlowTriggerMapping { Name = "Start", FlowId = init.Id }],
+        };
+
+        Assert.True(storage.SaveProject(project));
+        var loaded = storage.LoadProject(project.Path)!;
+
+        Assert.Equal(project.Stations[0].Flows[0].Id, loaded.Stations[0].Flows[0].Id);
+        Assert.Equal(init.Id, Assert.Single(loaded.GetDeviceFlowsByCategory(FlowCategory.Init)).Id);
+        Assert.Same(loaded.DeviceFlows[0], loaded.FindFlow(Assert.Single(loaded.Triggers).FlowId));
+    }
+
+    [Fact]
     public void MissingProjectIsReportedNotLoaded()
     {
         using var temp = new TempDir();

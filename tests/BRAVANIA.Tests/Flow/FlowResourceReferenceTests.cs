@@ -2,6 +2,7 @@ using BRAVANIA.Core.Resources;
 using BRAVANIA.Flow.Abstractions.Values;
 using BRAVANIA.Flow.Models;
 using BRAVANIA.Flow.Services;
+using Newtonsoft.Json.Linq;
 
 namespace BRAVANIA.Tests.Flow;
 
@@ -48,6 +49,20 @@ public class FlowResourceReferenceTests
         var to4 = new ResourceRef(ResourceKind.DigitalOut, Guid.NewGuid());
         Assert.Equal(2, scanner.RebindResourceReferences(flow, new Dictionary<ResourceRef, ResourceRef> { [Axis] = to3, [Out] = to4, [Global] = to3 }));
         Assert.Equal([to3, to4, Global, FlowVar], scanner.Scan(flow).Select(r => r.Resource));
+    }
+
+    [Fact]
+    public void ResourceInJsonTextInsideAJsonObjectIsRebound()
+    {
+        var scanner = new FlowResourceReferenceScanner();
+        var node = new FlowNodeData { Name = "N1", NodeType = "Write" };
+        node.Parameters["Config"] = new JObject { ["target"] = $"{{\"$kind\":\"Resource\",\"kind\":\"DigitalOut\",\"id\":\"{Out.Id}\"}}" };
+        var flow = new FlowDefinition { Name = "Main", Nodes = [node] };
+        var to4 = new ResourceRef(ResourceKind.DigitalOut, Guid.NewGuid());
+
+        Assert.Equal([Out], scanner.Scan(flow).Select(r => r.Resource));
+        Assert.Equal(1, scanner.RebindResourceReferences(flow, new Dictionary<ResourceRef, ResourceRef> { [Out] = to4 }));
+        Assert.Equal([to4], scanner.Scan(flow).Select(r => r.Resource));
     }
 
     [Fact]

@@ -58,6 +58,7 @@ public class NodeMetadataTests
         Assert.Equal(FlowNodeSafetyPolicy.Optional, FlowNodeSafetyPolicyInference.Infer("ReadDI", "IO"));
         Assert.Equal(FlowNodeSafetyPolicy.Optional, FlowNodeSafetyPolicyInference.Infer("OpenValve", "Custom"));
         Assert.Equal(FlowNodeSafetyPolicy.None, FlowNodeSafetyPolicyInference.Infer("SetVariable", "Variable"));
+        Assert.Equal(FlowNodeSafetyPolicy.None, FlowNodeSafetyPolicyInference.Infer("Filter", "Data Processing"));
         Assert.Equal(FlowNodeSafetyPolicy.None, FlowNodeSafetyPolicyInference.Infer("Log", ""));
     }
 

@@ -52,6 +52,11 @@ public static class ValueComparer
     {
         var l = ToDouble(left, type);
         var r = ToDouble(right, type);
+        // A double holds a long exactly only up to 2^53, so Long is compared as long: l becomes the
+        // sign of the comparison and r zero.
+        if (type == VarType.Long)
+            (l, r) = (((long)VariableValueConverter.ConvertValue(type, left)!)
+                .CompareTo((long)VariableValueConverter.ConvertValue(type, right)!), 0);
         // Tolerance applies only to Double, and a negative tolerance is clamped to 0. For example,
         // 1.00005 == 1.0 is true with the default 0.0001, while Int and Long need exact equality.
         var realTolerance = type == VarType.Double ? Math.Max(tolerance, 0) : 0;
