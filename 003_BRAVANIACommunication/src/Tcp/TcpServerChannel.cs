@@ -276,10 +276,10 @@ public class TcpServerChannel : ICommunicationChannel
         {
             try
             {
-                // Reading only when data is available, then sleeping 10 ms, polls the stream
-                // instead of blocking in ReadAsync; incoming data can wait up to about 10 ms
-                // before it is read.
-                if (client.Stream.DataAvailable)
+                // Reading only when data is available or the peer has closed (the socket then polls
+                // readable with no data), then sleeping 10 ms, polls the stream instead of blocking
+                // in ReadAsync; incoming data can wait up to about 10 ms before it is read.
+                if (client.Stream.DataAvailable || client.TcpClient.Client.Poll(0, SelectMode.SelectRead))
                 {
                     var bytesRead = await client.Stream.ReadAsync(buffer, 0, buffer.Length, cancellationToken);
                     // A zero-byte read means the peer closed its side, so the loop ends and the

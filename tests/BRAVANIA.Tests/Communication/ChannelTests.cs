@@ -87,6 +87,26 @@ public class ChannelTests
     }
 
     [Fact]
+    public async Task TcpServerDropsAClientThatClosesItsSide()
+    {
+        using var server = new TcpServerChannel(new TcpServerConfig { LocalPort = FreePort() });
+        var connected = new TaskCompletionSource<string>();
+        var left = new TaskCompletionSource<string>();
+        server.ClientConnected += (_, e) => connected.TrySetResult(e.ClientId);
+        server.ClientDisconnected += (_, e) => left.TrySetResult(e.ClientId);
+        Assert.True(await server.ConnectAsync());
+
+        using (var client = new TcpClient(AddressFamily.InterNetwork))
+        {
+            await client.ConnectAsync(IPAddress.Loopback, PortOf(server));
+            await connected.Task.WaitAsync(Wait);
+        }
+
+        Assert.Equal(await connected.Task, await left.Task.WaitAsync(Wait));
+        Assert.Equal(0, server.ClientCount);
+    }
+
+    [Fact]
     public async Task AsciiLineRequestReturnsTheAnswerLine()
     {
         using var server = new TcpServerChannel(new TcpServerConfig { LocalPort = FreePort() });
