@@ -44,6 +44,9 @@ public static class EquipmentStateMachineConfig
         machine.Configure(EquipmentState.Resetting, Triggers.ResetSuccess, EquipmentState.Idle);
         // A failed reset returns to Aborted, so Reset can be retried.
         machine.Configure(EquipmentState.Resetting, Triggers.ResetFail, EquipmentState.Aborted);
+        machine.Configure(EquipmentState.Resetting, Triggers.Fault, EquipmentState.Aborted);
+        machine.Configure(EquipmentState.Resetting, Triggers.EmergencyStop, EquipmentState.Aborted);
+        machine.Configure(EquipmentState.Resetting, Triggers.Stop, EquipmentState.Offline);
     }
 
     /// <summary>触发器命名常量，与设备状态机转移表键一致。</summary>

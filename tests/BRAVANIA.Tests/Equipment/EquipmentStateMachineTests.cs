@@ -40,6 +40,17 @@ public class EquipmentStateMachineTests
     }
 
     [Fact]
+    public void ResettingLeavesOnFaultEmergencyStopAndStop()
+    {
+        foreach (var (trigger, target) in new[] { (T.Fault, EquipmentState.Aborted), (T.EmergencyStop, EquipmentState.Aborted), (T.Stop, EquipmentState.Offline) })
+        {
+            var machine = new EquipmentStateMachine(EquipmentState.Resetting);
+            machine.Fire(trigger);
+            Assert.Equal(target, machine.CurrentState);
+        }
+    }
+
+    [Fact]
     public void RollUpTakesWorstChild()
     {
         Assert.Equal(EquipmentState.Paused, WorstOfChildrenAggregator.Aggregate([EquipmentState.Idle, EquipmentState.Running, EquipmentState.Paused]));
