@@ -214,7 +214,7 @@ public sealed class SafetyOptions
     /// 过小（&lt;100 ms）会因瞬时接触不良导致误触发；
     /// 过大（&gt;1000 ms）则会显著延迟真实急停的响应。
     /// </summary>
-    public int EmergencyStopMonitorIntervalMs { get; set; } = 50;
+    public int EmergencyStopMonitorIntervalMs { get; set; } = 200;
 
     /// <summary>强制检查是否允许执行硬件指令（Safety Gate）</summary>
     public bool EnforceCommandSafetyChecks { get; set; } = true;
