@@ -41,7 +41,7 @@ namespace BRAVANIA.Motion.Models
                 AxisBindings = new Dictionary<string, ResourceRef>(
                     AxisBindings,
                     StringComparer.OrdinalIgnoreCase),
-                Points = Points.Select(point => point.ToServiceModel()).ToList(),
+                Points = Points.Select((point, index) => point.ToServiceModel(index)).ToList(),
                 Type = ToServiceType(Type),
                 DefaultVelocity = Points.FirstOrDefault()?.Velocity > 0
                     ? Points[0].Velocity

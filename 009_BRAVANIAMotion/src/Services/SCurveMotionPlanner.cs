@@ -218,15 +218,17 @@ public sealed class SCurveMotionPlanner
         };
 
         // At least two intervals are sampled, and the loop is inclusive, so there are
-        // sampleCount+1 points with the last time clamped to totalTime.
+        // sampleCount+1 points with the last time clamped to totalTime; a move no longer than one
+        // interval is split into two equal intervals, so no time repeats.
         var sampleCount = totalTime <= Epsilon ? 1 : Math.Max(2, (int)Math.Ceiling(totalTime / sampleIntervalSec));
+        var sampleStep = totalTime <= sampleIntervalSec ? totalTime / sampleCount : sampleIntervalSec;
         var cruiseDuration = peakVelocity > Epsilon ? cruiseDistance / peakVelocity : 0d;
 
         for (var index = 0; index <= sampleCount; index++)
         {
             var currentTime = totalTime <= Epsilon
                 ? 0d
-                : Math.Min(index * sampleIntervalSec, totalTime);
+                : Math.Min(index * sampleStep, totalTime);
 
             MotionState state;
             if (currentTime <= accelerationPhase.Duration + Epsilon)
