@@ -37,6 +37,8 @@ public class GeometryTests
         Assert.Equal(5, measurement.MeasureDistance(new VisionPoint(0, 0), new VisionPoint(3, 4)).Distance);
         Assert.Equal(3, measurement.FitCircle([new(8, 4), new(5, 7), new(2, 4), new(5, 1)]).Radius, 6);
         Assert.Throws<ArgumentException>(() => measurement.FitLine([new(1, 1)]));
+        var fitted = measurement.FitLine([new(0, 1), new(2, 5), new(1, 3)]);
+        Assert.Equal((0, 1, 2, 5, 0), (Math.Round(fitted.StartX, 6), Math.Round(fitted.StartY, 6), Math.Round(fitted.EndX, 6), Math.Round(fitted.EndY, 6), Math.Round(fitted.Error, 6)));
     }
 
     [Fact]
@@ -52,5 +54,7 @@ public class GeometryTests
 
         var parallel = new LineResult { StartX = 0, StartY = 2, EndX = 10, EndY = 2 };
         Assert.Equal(2, DistanceCalculation.LinesToLine(new LineResult { EndX = 10 }, parallel));
+        Assert.Equal(2, DistanceCalculation.LinesToLine(new LineResult { EndX = 10 }, new LineResult { StartX = 15, StartY = 2, EndX = 5, EndY = 2 }));
+        Assert.Equal(2, DistanceCalculation.LinesToLine(new LineResult { StartX = 4, EndX = 6 }, parallel));
     }
 }

@@ -57,4 +57,17 @@ public class TemplateMatchingTests
         Assert.Null(ncc.Match(new byte[W * H], W, H, 0.5));
         Assert.Throws<InvalidOperationException>(() => new SadTemplateMatching().Match(new byte[W * H], W, H));
     }
+
+    [Fact]
+    public void SubPixelRefinementMovesTowardTheTruePeak()
+    {
+        static byte Blob(double x, double y) => (byte)(100 + 80 * Math.Exp(-(x * x + y * y) / 8));
+        var image = new byte[20 * 20];
+        var template = new byte[7 * 7];
+        for (var i = 0; i < image.Length; i++) image[i] = Blob(i % 20 - 10.3, i / 20 - 10);
+        for (var i = 0; i < template.Length; i++) template[i] = Blob(i % 7 - 3, i / 7 - 3);
+        var refined = SubPixelRefinement.RefineMatchPosition(image, 20, 20, new MatchResult { X = 10.5, Y = 10.5 }, template, 7, 7)!;
+        Assert.InRange(refined.X, 10.6, 11);
+        Assert.Equal(10.5, refined.Y, 2);
+    }
 }

@@ -86,8 +86,10 @@ public static class DistanceCalculation
         // 如果平行，计算点到线的距离
         if (angleDiff < 0.01) // 约0.5度
         {
-            // For near-parallel segments, only the start of line2 is measured against line1.
-            return PointToLine(line2.StartX, line2.StartY, line1);
+            // For near-parallel segments, each end point is measured against the other segment;
+            // the gap is the least of the four.
+            return Math.Min(Math.Min(PointToLine(line2.StartX, line2.StartY, line1), PointToLine(line2.EndX, line2.EndY, line1)),
+                            Math.Min(PointToLine(line1.StartX, line1.StartY, line2), PointToLine(line1.EndX, line1.EndY, line2)));
         }
 
         // 相交时距离为0

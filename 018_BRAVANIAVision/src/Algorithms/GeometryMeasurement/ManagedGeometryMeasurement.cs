@@ -18,8 +18,9 @@ public sealed class ManagedGeometryMeasurement : IGeometryMeasurement
     };
 
     /// <summary>
-    /// This builds the line from the first and last points only. The points in between are ignored
-    /// and Error is left unset.
+    /// This fits the line through all points, in any order, by least squares on their
+    /// perpendicular distances, whose RMS is the Error. It points from the first point toward the
+    /// last, and its ends are the outermost points projected onto it.
     /// </summary>
     public LineResult FitLine(IReadOnlyList<VisionPoint> points)
     {
@@ -28,19 +29,30 @@ public sealed class ManagedGeometryMeasurement : IGeometryMeasurement
         // points.
         if (points.Count < 2) throw new ArgumentException("At least two points are required to fit a line.", nameof(points));
 
-        var first = points[0];
-        var last = points[^1];
-        var dx = last.X - first.X;
-        var dy = last.Y - first.Y;
+        // The line runs through the centroid along the points' principal axis, so steep and
+        // vertical lines fit as well as flat ones.
+        var meanX = points.Average(point => point.X);
+        var meanY = points.Average(point => point.Y);
+        var sxx = points.Sum(point => (point.X - meanX) * (point.X - meanX));
+        var syy = points.Sum(point => (point.Y - meanY) * (point.Y - meanY));
+        var sxy = points.Sum(point => (point.X - meanX) * (point.Y - meanY));
+        var theta = 0.5 * Math.Atan2(2 * sxy, sxx - syy);
+        var (ux, uy) = (Math.Cos(theta), Math.Sin(theta));
+        if ((points[^1].X - points[0].X) * ux + (points[^1].Y - points[0].Y) * uy < 0)
+            (ux, uy) = (-ux, -uy);
+        var along = points.Select(point => (point.X - meanX) * ux + (point.Y - meanY) * uy).ToArray();
+        var first = along.Min();
+        var last = along.Max();
 
         return new LineResult
         {
-            StartX = first.X,
-            StartY = first.Y,
-            EndX = last.X,
-            EndY = last.Y,
-            Angle = Math.Atan2(dy, dx),
-            Length = Math.Sqrt(dx * dx + dy * dy),
+            StartX = meanX + first * ux,
+            StartY = meanY + first * uy,
+            EndX = meanX + last * ux,
+            EndY = meanY + last * uy,
+            Angle = Math.Atan2(uy, ux),
+            Length = last - first,
+            Error = Math.Sqrt(points.Sum(point => Math.Pow((point.Y - meanY) * ux - (point.X - meanX) * uy, 2)) / points.Count),
             PointCount = points.Count
         };
     }

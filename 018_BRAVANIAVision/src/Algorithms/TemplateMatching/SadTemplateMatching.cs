@@ -308,14 +308,14 @@ namespace BRAVANIA.Vision.Algorithms.TemplateMatching
         private static double ParabolicInterpolation(double left, double center, double right)
         {
             // This is the vertex of the parabola through (-1, left), (0, center), (1, right).
-            // Example: 0.8, 1.0, 0.9 gives (0.8 - 0.9) / (2 * 0.3) ≈ -0.167.
+            // Example: 0.8, 1.0, 0.9 gives (0.9 - 0.8) / (2 * 0.3) ≈ 0.167, toward the higher right.
             double denominator = 2.0 * (2.0 * center - left - right);
             // A flat or collinear set of three values has no vertex, so no offset is applied.
             if (Math.Abs(denominator) < 1e-6)
                 return 0;
             // The offset is not clamped. If the centre is not the maximum, it can fall outside
             // [-0.5, 0.5].
-            return (left - right) / denominator;
+            return (right - left) / denominator;
         }
 
         /// <summary>
