@@ -117,9 +117,8 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
         {
             if (!_variableRegistry.TryGetStatusVariable(svid, out SecsGemVariableDefinition definition))
             {
-                // A single unknown SVID aborts the whole reply with an exception rather than
-                // returning a partial list.
-                throw new InvalidDataException($"未知 SVID：{svid}");
+                // An unknown SVID gets a zero-length item in its place.
+                return SecsItem.List();
             }
 
             return _variableRegistry.GetValue(definition);
@@ -181,7 +180,8 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
         {
             if (!_variableRegistry.TryGetStatusVariable(svid, out SecsGemVariableDefinition definition))
             {
-                throw new InvalidDataException($"未知 SVID：{svid}");
+                // An unknown SVID keeps its id, with zero-length name and units.
+                return SecsItem.List(SecsItem.U4(svid), SecsItem.Ascii(string.Empty), SecsItem.Ascii(string.Empty));
             }
 
             return SecsItem.List(

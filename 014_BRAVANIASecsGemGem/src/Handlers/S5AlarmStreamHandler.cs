@@ -61,9 +61,11 @@ public sealed class S5AlarmStreamHandler : ISecsStreamHandler
             return SecsItem.Binary([1]);
         }
 
-        // Any nonzero value enables. Zero disables. A list or a multi-value item here throws
-        // instead of returning a status code.
-        bool enable = ReadSingleId(requestBody.Items[0]) != 0;
+        // ALED is a one-byte binary item; the integer forms are read too. Any nonzero value
+        // enables. Zero disables. A list or a multi-value item here throws instead of returning a
+        // status code.
+        SecsItem aled = requestBody.Items[0];
+        bool enable = (aled.DataType == SecsDataType.Binary && aled.Data.Length == 1 ? aled.Data.Span[0] : ReadSingleId(aled)) != 0;
         // Materialised once, so the ID lookup and the known-ID set come from the same load.
         IReadOnlyList<SecsGemAlarmDefinition> allAlarms = _settingsService.LoadAlarmDefinitions().ToList();
         // An empty list or an empty item selects every defined alarm. That makes an empty request

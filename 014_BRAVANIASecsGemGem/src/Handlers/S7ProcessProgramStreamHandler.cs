@@ -415,7 +415,7 @@ public sealed class S7ProcessProgramStreamHandler : ISecsStreamHandler, ISecsGem
         {
             programBody = FormatStructuredProcessProgramJson(requestBody.Items[1]);
         }
-        catch (InvalidDataException)
+        catch (Exception exception) when (exception is InvalidDataException or ArgumentOutOfRangeException)
         {
             ack = ProcessProgramAckInvalidBody;
             return false;
@@ -460,8 +460,8 @@ public sealed class S7ProcessProgramStreamHandler : ISecsStreamHandler, ISecsGem
 
     /// <summary>
     /// The structured F23 parameter list is turned into one JSON object with a property per
-    /// parameter, in arrival order. A malformed entry throws InvalidDataException, which the caller
-    /// turns into ack 5.
+    /// parameter, in arrival order. A malformed entry throws InvalidDataException (a too short
+    /// float ArgumentOutOfRangeException), which the caller turns into ack 5.
     /// </summary>
     private static string FormatStructuredProcessProgramJson(SecsItem parameters)
     {
@@ -499,8 +499,8 @@ public sealed class S7ProcessProgramStreamHandler : ISecsStreamHandler, ISecsGem
 
     /// <summary>
     /// Each SECS item becomes a JSON value, and lists recurse into JSON arrays. Integer types other
-    /// than U1 go through ReadSingleId, so they must hold exactly one value. F4 and F8 read only
-    /// the first 4 or 8 bytes, and a shorter payload throws from BinaryPrimitives.
+    /// than U1 must hold exactly one value; signed ones keep their sign. F4 and F8 read only the
+    /// first 4 or 8 bytes, and a shorter payload throws from BinaryPrimitives.
     /// </summary>
     private static void WriteSecsItemJsonValue(Utf8JsonWriter writer, SecsItem item)
     {
@@ -518,6 +518,8 @@ public sealed class S7ProcessProgramStreamHandler : ISecsStreamHandler, ISecsGem
             case SecsDataType.I1:
             case SecsDataType.I2:
             case SecsDataType.I4:
+                writer.WriteNumberValue(ReadSingleSignedValue(item));
+                break;
             case SecsDataType.U2:
             case SecsDataType.U4:
                 writer.WriteNumberValue(ReadSingleId(item));
@@ -665,6 +667,21 @@ public sealed class S7ProcessProgramStreamHandler : ISecsStreamHandler, ISecsGem
         }
 
         return values[0];
+    }
+
+    /// <summary>
+    /// The signed counterpart of ReadSingleId for I1, I2 and I4: exactly one value, sign kept.
+    /// </summary>
+    private static int ReadSingleSignedValue(SecsItem item)
+    {
+        var data = item.Data.Span;
+        return (item.DataType, data.Length) switch
+        {
+            (SecsDataType.I1, 1) => (sbyte)data[0],
+            (SecsDataType.I2, 2) => BinaryPrimitives.ReadInt16BigEndian(data),
+            (SecsDataType.I4, 4) => BinaryPrimitives.ReadInt32BigEndian(data),
+            _ => throw new InvalidDataException("SVID 列表元素必须是单个数值。 ")
+        };
     }
 
     /// <summary>

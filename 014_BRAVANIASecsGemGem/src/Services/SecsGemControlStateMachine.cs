@@ -272,7 +272,8 @@ public sealed class SecsGemControlStateMachine
             // Any reply other than S1F2, such as S9 or S1F0, counts as unreachable.
             return reply.Stream == 1 && reply.Function == 2;
         }
-        catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
+        // A cancelled request counts as failed too, so the state leaves AttemptOnline.
+        catch (Exception ex)
         {
             RaiseDiagnostic(SecsGemDiagnosticLevel.Warning, "ATTEMPT ON-LINE 验证失败，回退 EQUIPMENT OFF-LINE", ex.Message);
             return false;

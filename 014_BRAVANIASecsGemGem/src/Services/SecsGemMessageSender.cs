@@ -228,7 +228,8 @@ public sealed class SecsGemMessageSender : ISecsGemMessageSender
         // Empty or blank text gives a header-only message with a null body.
         if (bodyLines.Length == 0)
             return null;
-        if (bodyLines.Length == 1)
+        // A lone "L" line is an empty list and takes the tree form below.
+        if (bodyLines.Length == 1 && !IsListMarker(bodyLines[0].Text))
             return ParseSingleItem(bodyLines[0].Text);
 
         // Several lines without a leading "L" marker are wrapped as one flat list, and any

@@ -12,8 +12,8 @@ namespace BRAVANIA.SecsGem.Gem.Services;
 public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
 {
     /// <summary>
-    /// Fallback records for failed lookups. Their id is 0, so a lookup for id 0 that finds nothing
-    /// still returns true.
+    /// Fallback records for failed lookups; a lookup that returns one of them returns false, also
+    /// for id 0.
     /// </summary>
     private static readonly SecsGemVariableModel EmptyVariable = new(0u, string.Empty, SecsGemVariableCategory.Status, "U4", string.Empty, SecsGemValueSource.Static, string.Empty);
     private static readonly SecsGemEquipmentConstantModel EmptyEquipmentConstant = new(0u, string.Empty, "U4", string.Empty, string.Empty, string.Empty, string.Empty, string.Empty);
@@ -73,8 +73,8 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     public bool TryGetVariable(uint vid, out SecsGemVariableModel variable)
     {
         variable = GetVariables().FirstOrDefault(item => item.Vid == vid) ?? EmptyVariable;
-        // The result is false only when the fallback was returned for a nonzero vid.
-        return variable.Vid == vid;
+        // The result is false exactly when the fallback was returned.
+        return !ReferenceEquals(variable, EmptyVariable);
     }
 
     public IReadOnlyList<SecsGemEquipmentConstantModel> GetEquipmentConstants()
@@ -95,7 +95,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     public bool TryGetEquipmentConstant(uint ecid, out SecsGemEquipmentConstantModel equipmentConstant)
     {
         equipmentConstant = GetEquipmentConstants().FirstOrDefault(item => item.Ecid == ecid) ?? EmptyEquipmentConstant;
-        return equipmentConstant.Ecid == ecid;
+        return !ReferenceEquals(equipmentConstant, EmptyEquipmentConstant);
     }
 
     public IReadOnlyList<SecsGemReportModel> GetReports(SecsGemHostDynamicState? hostDynamicState = null)
@@ -127,7 +127,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     public bool TryGetReport(uint reportId, out SecsGemReportModel report, SecsGemHostDynamicState? hostDynamicState = null)
     {
         report = GetReports(hostDynamicState).FirstOrDefault(item => item.RptId == reportId) ?? EmptyReport;
-        return report.RptId == reportId;
+        return !ReferenceEquals(report, EmptyReport);
     }
 
     public IReadOnlyList<SecsGemCollectionEventModel> GetCollectionEvents(SecsGemHostDynamicState? hostDynamicState = null)
@@ -169,7 +169,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     public bool TryGetCollectionEvent(uint collectionEventId, out SecsGemCollectionEventModel collectionEvent, SecsGemHostDynamicState? hostDynamicState = null)
     {
         collectionEvent = GetCollectionEvents(hostDynamicState).FirstOrDefault(item => item.CeId == collectionEventId) ?? EmptyCollectionEvent;
-        return collectionEvent.CeId == collectionEventId;
+        return !ReferenceEquals(collectionEvent, EmptyCollectionEvent);
     }
 
     public IReadOnlyList<SecsGemAlarmModel> GetAlarms(SecsGemHostDynamicState? hostDynamicState = null)
@@ -190,7 +190,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     public bool TryGetAlarm(uint alarmId, out SecsGemAlarmModel alarm, SecsGemHostDynamicState? hostDynamicState = null)
     {
         alarm = GetAlarms(hostDynamicState).FirstOrDefault(item => item.AlId == alarmId) ?? EmptyAlarm;
-        return alarm.AlId == alarmId;
+        return !ReferenceEquals(alarm, EmptyAlarm);
     }
 
     public SecsGemItemValue GetVariableValue(SecsGemVariableModel variable)

@@ -83,7 +83,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
         // The lookup is linear over a freshly built list. On a miss, the out value is the Vid-0
         // sentinel rather than null.
         variable = GetVariables().FirstOrDefault(item => item.Vid == vid) ?? EmptyVariable;
-        return variable.Vid == vid;
+        return !ReferenceEquals(variable, EmptyVariable);
     }
 
     public IReadOnlyList<SecsGemEquipmentConstantModel> GetEquipmentConstants()
@@ -104,7 +104,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
     public bool TryGetEquipmentConstant(uint ecid, out SecsGemEquipmentConstantModel equipmentConstant)
     {
         equipmentConstant = GetEquipmentConstants().FirstOrDefault(item => item.Ecid == ecid) ?? EmptyEquipmentConstant;
-        return equipmentConstant.Ecid == ecid;
+        return !ReferenceEquals(equipmentConstant, EmptyEquipmentConstant);
     }
 
     /// <summary>
@@ -140,7 +140,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
     public bool TryGetReport(uint reportId, out SecsGemReportModel report, SecsGemHostDynamicState? hostDynamicState = null)
     {
         report = GetReports(hostDynamicState).FirstOrDefault(item => item.RptId == reportId) ?? EmptyReport;
-        return report.RptId == reportId;
+        return !ReferenceEquals(report, EmptyReport);
     }
 
     public IReadOnlyList<SecsGemCollectionEventModel> GetCollectionEvents(SecsGemHostDynamicState? hostDynamicState = null)
@@ -182,7 +182,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
     public bool TryGetCollectionEvent(uint collectionEventId, out SecsGemCollectionEventModel collectionEvent, SecsGemHostDynamicState? hostDynamicState = null)
     {
         collectionEvent = GetCollectionEvents(hostDynamicState).FirstOrDefault(item => item.CeId == collectionEventId) ?? EmptyCollectionEvent;
-        return collectionEvent.CeId == collectionEventId;
+        return !ReferenceEquals(collectionEvent, EmptyCollectionEvent);
     }
 
     public IReadOnlyList<SecsGemAlarmModel> GetAlarms(SecsGemHostDynamicState? hostDynamicState = null)
@@ -210,7 +210,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
     public bool TryGetAlarm(uint alarmId, out SecsGemAlarmModel alarm, SecsGemHostDynamicState? hostDynamicState = null)
     {
         alarm = GetAlarms(hostDynamicState).FirstOrDefault(item => item.AlId == alarmId) ?? EmptyAlarm;
-        return alarm.AlId == alarmId;
+        return !ReferenceEquals(alarm, EmptyAlarm);
     }
 
     public SecsGemItemValue GetVariableValue(SecsGemVariableModel variable)

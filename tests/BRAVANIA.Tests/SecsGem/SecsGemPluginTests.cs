@@ -25,7 +25,9 @@ public sealed class SecsGemPluginTests : IDisposable
         var link = await StartAsync();
         Assert.Equal(List(Ascii("EQMODEL"), Ascii("V1.0.0")), (await link.RequestAsync(1, 1)).Body);
         Assert.Equal(List(F4(23.5f), Ascii("AUTO")), (await link.RequestAsync(1, 3, List(U4(1001), U4(1002)))).Body);
+        Assert.Equal(List(F4(23.5f), List()), (await link.RequestAsync(1, 3, List(U4(1001), U4(9999)))).Body);
         Assert.Equal(List(List(U4(1001), Ascii("Temp"), Ascii("C"))), (await link.RequestAsync(1, 11, List(U4(1001)))).Body);
+        Assert.Equal(List(List(U4(9999), Ascii(""), Ascii(""))), (await link.RequestAsync(1, 11, List(U4(9999)))).Body);
         Assert.Equal((9, 5), TestHost.Code(await link.RequestAsync(1, 99)));
     }
 
@@ -87,6 +89,8 @@ public sealed class SecsGemPluginTests : IDisposable
         Assert.Equal(both, (await link.RequestAsync(5, 5, List())).Body);
         Assert.Equal(Binary(0), (await link.RequestAsync(5, 3, List(U1(0), U4(1)))).Body);
         Assert.Equal(List(List(U4(2), Ascii("Low air"))), (await link.RequestAsync(5, 7, List())).Body);
+        Assert.Equal(Binary(0), (await link.RequestAsync(5, 3, List(Binary(0x80), U4(1)))).Body);
+        Assert.Equal(both, (await link.RequestAsync(5, 7, List())).Body);
     }
 
     [Fact]
@@ -110,6 +114,28 @@ public sealed class SecsGemPluginTests : IDisposable
         Assert.Equal(List(Ascii("R1"), Ascii("""{"speed":5}""")), (await link.RequestAsync(7, 5, Ascii("R1"))).Body);
         Assert.Equal(List(Ascii("DEMO_RECIPE"), Ascii("R1")), (await link.RequestAsync(7, 19)).Body);
         Assert.Equal(List(Ascii("R1"), List(List(Ascii("speed"), U4(5)))), (await link.RequestAsync(7, 25, Ascii("R1"))).Body);
+
+        var formatted = List(Ascii("R2"), List(List(Ascii("offset"), I4(-5))));
+        Assert.Equal(Binary(0), (await link.RequestAsync(7, 23, formatted)).Body);
+        Assert.Equal(formatted, (await link.RequestAsync(7, 25, Ascii("R2"))).Body);
+        Assert.Equal(Binary(5), (await link.RequestAsync(7, 23, List(Ascii("R3"), List(List(Ascii("gain"), F4()))))).Body);
+    }
+
+    [Fact]
+    public async Task ManualBodyOfTheListMarkerAloneIsAnEmptyList()
+    {
+        await StartAsync(connect: false);
+        Assert.Equal(List(), Entry.Sender!.CreateManualMessage(1, 3, true, "L").Body);
+    }
+
+    [Fact]
+    public async Task CancelledOperatorOnlineRequestFallsBackToEquipmentOffline()
+    {
+        await StartAsync();
+        var control = new SecsGemControlStateMachine(Entry.SessionManager!.GetPrimarySession().Session, new SecsGemSessionState());
+        using var cancel = new CancellationTokenSource(TimeSpan.FromMilliseconds(200));
+        Assert.False(await control.RequestOnlineByOperatorAsync(GemControlMode.OnlineRemote, cancel.Token));
+        Assert.Equal(GemControlStateDetail.EquipmentOffline, control.ControlStateDetail);
     }
 
     [Fact]
