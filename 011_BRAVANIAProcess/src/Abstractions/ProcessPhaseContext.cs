@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using BRAVANIA.Core.Abstractions;
 using BRAVANIA.Process.Models;
 using BRAVANIA.Variable.Abstractions;
@@ -68,7 +69,14 @@ public sealed class ProcessPhaseContext
         var snap = _variableService.Get(varPath);
         if (snap is null) return null;
         if (snap.Value.Quality == VarQuality.Bad) return null;
-        return snap.Value.Value is IConvertible c ? c.ToDouble(null) : null;
+        try
+        {
+            return snap.Value.Value is IConvertible c ? c.ToDouble(null) : null;
+        }
+        catch (FormatException)
+        {
+            return null;
+        }
     }
 
     /// <summary>
@@ -110,8 +118,9 @@ public sealed class ProcessPhaseContext
     {
         var param = RecipeStep.GetStepParam(key);
         if (param?.Value is null || !param.IsValid) return defaultValue;
-        // double.TryParse uses the current culture, so decimal separators must match it.
-        return double.TryParse(param.Value.ToString(), out var d) ? d : defaultValue;
+        // Text and parse both use the invariant culture, so a dot is the decimal separator on
+        // every machine.
+        return double.TryParse(Convert.ToString(param.Value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, out var d) ? d : defaultValue;
     }
 
     /// <summary>

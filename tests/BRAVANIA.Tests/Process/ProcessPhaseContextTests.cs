@@ -1,3 +1,4 @@
+using System.Globalization;
 using BRAVANIA.Process.Abstractions;
 using BRAVANIA.Process.Models;
 using BRAVANIA.Simulation;
@@ -51,5 +52,30 @@ public class ProcessPhaseContextTests
         Assert.True(valve.Read());
         Assert.Equal(12.5, mfc.Read());
         Assert.Contains(log.Lines, l => l.EndsWith("AO MFC1=12.5"));
+    }
+
+    [Fact]
+    public void DotDecimalParametersReadTheSameOnACommaDecimalMachine()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var step = new RecipeStep
+            {
+                StepParams =
+                {
+                    [ProcessStepKey.O2] = new StepParam { Key = ProcessStepKey.O2, Value = "12.5", IsValid = true },
+                    [ProcessStepKey.Ar] = new StepParam { Key = ProcessStepKey.Ar, Value = 12.5, IsValid = true },
+                }
+            };
+            var ctx = new ProcessPhaseContext(step, new ProcessExecutionContext(), null, new TestLog(), new Dictionary<ProcessStepKey, RspCfgDefinition>());
+            Assert.Equal(12.5, ctx.GetParamDouble(ProcessStepKey.O2));
+            Assert.Equal(12.5, ctx.GetParamDouble(ProcessStepKey.Ar));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }

@@ -173,7 +173,7 @@ public sealed class SafetyContext
         return new SafetyContext
         {
             CheckType = SafetyCheckType.ConditionGroup,
-            SectionName = groupId,
+            SectionName = groupId.Trim(),
             ConditionGroupIds = [groupId.Trim()],
             OperationDescription = $"ConditionGroup.{groupId.Trim()}"
         };
