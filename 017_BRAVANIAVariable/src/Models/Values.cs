@@ -131,14 +131,15 @@ namespace BRAVANIA.Variable.Models
         }
 
         /// <summary>
-        /// Casts are unchecked: a long outside the int range wraps, and a double is truncated
-        /// toward zero, e.g. 2.9 gives 2. Text that does not parse gives 0.
+        /// Casts are unchecked: a long outside the int range wraps, and a double or float is
+        /// truncated toward zero, e.g. 2.9 gives 2. Text that does not parse gives 0.
         /// </summary>
         private static int ToInt(object v)
         {
             if (v is int i) return i;
             if (v is long l) return (int)l;
             if (v is double d) return (int)d;
+            if (v is float f) return (int)f;
             if (v is short s) return s;
             return int.TryParse(v.ToString(), out var r) ? r : 0;
         }
@@ -149,6 +150,7 @@ namespace BRAVANIA.Variable.Models
             if (v is int i) return i;
             // Truncates toward zero, e.g. -3.7 gives -3.
             if (v is double d) return (long)d;
+            if (v is float f) return (long)f;
             return long.TryParse(v.ToString(), out var r) ? r : 0L;
         }
 

@@ -122,6 +122,9 @@ namespace BRAVANIA.Variable.Models
             if (v is double d)
                 return (int)d;
 
+            if (v is float f)
+                return (int)f;
+
             // Values outside int range wrap rather than clamp, since the cast is unchecked by
             // default.
             if (v is long l)
@@ -145,6 +148,9 @@ namespace BRAVANIA.Variable.Models
             // Truncates toward zero like ToInt, so 2.7 becomes 2.
             if (v is double d)
                 return (long)d;
+
+            if (v is float f)
+                return (long)f;
 
             if (long.TryParse(v.ToString(), out long result))
                 return result;

@@ -411,7 +411,6 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
     private VariableStructureChange UpdateExisting(Slot slot, VariableDefinition incoming)
     {
         var old = slot.Definition;
-        var oldSnapshot = slot.Current;
         var merged = Clone(old);
         merged.DisplayName = incoming.DisplayName ?? old.DisplayName;
         merged.Type = incoming.Type;
@@ -442,10 +441,21 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
         slot.Definition = merged;
         AddDisplayIndex(slot);
 
-        // Conversion may throw for incompatible type changes; this runs inside _defLock after the
-        // definition has already been swapped.
-        var convertedValue = VariableValueConverter.ConvertValue(merged.Type, oldSnapshot.Value);
-        slot.Commit(oldSnapshot with { Id = merged.Id, Path = merged.Path, Value = convertedValue });
+        // The value is read and committed under the slot's gate, so a write that lands meanwhile
+        // is converted too instead of being overwritten. A value the new type cannot take gives
+        // way to the new default, so the registration, and the rest of a batch, still go through.
+        lock (slot.Gate)
+        {
+            var oldSnapshot = slot.Current;
+            object? convertedValue;
+            try { convertedValue = VariableValueConverter.ConvertValue(merged.Type, oldSnapshot.Value); }
+            catch (Exception ex)
+            {
+                FaultLog?.Invoke($"变量 {merged.Path} 旧值无法转换为新类型，改用默认值: {ex.Message}");
+                convertedValue = merged.DefaultValue;
+            }
+            slot.Commit(oldSnapshot with { Id = merged.Id, Path = merged.Path, Value = convertedValue });
+        }
 
         return new VariableStructureChange { Kind = VariableStructureChangeKind.Update, Path = merged.Path, Definition = Clone(merged) };
     }
@@ -502,11 +512,14 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
         {
             return;
         }
+        // Matching on prefix plus "/" keeps "A/B" from also removing "A/BC/x".
+        string prefix = NormalizePrefix(pathPrefix);
         var changes = new List<VariableStructureChange>();
         lock (_defLock)
         {
             foreach (var slot in _slots.Values
-                .Where(s => s.Definition.Path.StartsWith(pathPrefix, StringComparison.OrdinalIgnoreCase)
+                .Where(s => (s.Definition.Path.Equals(prefix, StringComparison.OrdinalIgnoreCase)
+                             || s.Definition.Path.StartsWith(prefix + "/", StringComparison.OrdinalIgnoreCase))
                             && (includeSystem || s.Definition.Kind != VariableKind.System))
                 .ToList())
             {
@@ -660,12 +673,16 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
     public IVariableScope CreateScope(string runId = null)
         => new VariableScope(this, string.IsNullOrWhiteSpace(runId) ? Guid.NewGuid().ToString("N") : runId);
 
+    /// <summary>
+    /// Removes the entries only while they still hold this slot, so a slot a rename has just put
+    /// under the same path or ID stays.
+    /// </summary>
     private void DetachSlot(Slot slot)
     {
-        _slots.TryRemove(slot.Definition.Path, out _);
+        _slots.TryRemove(new KeyValuePair<string, Slot>(slot.Definition.Path, slot));
         if (slot.Definition.Id != Guid.Empty)
         {
-            _byId.TryRemove(slot.Definition.Id, out _);
+            _byId.TryRemove(new KeyValuePair<Guid, Slot>(slot.Definition.Id, slot));
         }
         RemoveDisplayIndex(slot, CreateDisplayPath(slot.Definition.Path, slot.Definition.DisplayName));
     }
@@ -1295,6 +1312,12 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
             // Cleared so EnsureId derives an ID from the run path instead of reusing the global
             // variable's ID.
             instance.Id = Guid.Empty;
+            // A read-only copy refuses the command write below, so it takes the initial value as
+            // its default instead.
+            if (instance.Access == VarAccess.ReadOnly)
+            {
+                instance.DefaultValue = initial;
+            }
             // 运行副本是进程内临时态：标 transient，不发布结构变更。
             _store.RegisterInternal(instance, null, transient: true, notify: false);
             _seeded.Add(path);

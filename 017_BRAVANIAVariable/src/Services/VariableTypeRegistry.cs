@@ -48,9 +48,10 @@ public sealed class VariableTypeRegistry : IVariableTypeRegistry
             throw new ArgumentException("CategoryId 不能为空。", nameof(category));
         }
 
-        // The key is trimmed but the stored object is not, so GetCategories keys by the untrimmed
-        // CategoryId.
-        _categories[category.CategoryId.Trim()] = category;
+        // The id is trimmed in the key and in the stored copy, as Register trims the categories
+        // that types use.
+        var categoryId = category.CategoryId.Trim();
+        _categories[categoryId] = category with { CategoryId = categoryId };
         _cachedCategories = null;
     }
 
@@ -67,6 +68,13 @@ public sealed class VariableTypeRegistry : IVariableTypeRegistry
         // non-empty, trimmed Category.
         var category = string.IsNullOrWhiteSpace(descriptor.Category) ? "Other" : descriptor.Category.Trim();
         var normalized = descriptor with { TypeId = typeId, Category = category };
+        // An id registered again gives up the VarType it no longer has, unless another id took
+        // that VarType since.
+        if (_types.TryGetValue(typeId, out var previous) && previous.VarType is { } oldVarType
+            && oldVarType != descriptor.VarType)
+        {
+            _varTypeToTypeId.TryRemove(new KeyValuePair<VarType, string>(oldVarType, previous.TypeId));
+        }
         _types[typeId] = normalized;
         if (descriptor.VarType is { } varType)
         {

@@ -87,6 +87,28 @@ public class VariableStoreTests
     }
 
     [Fact]
+    public void ReRegisterRemoveAndRenameKeepTheOtherVariables()
+    {
+        var store = new VariableStore();
+        store.Register(new VariableDefinition { Path = "S", Type = VarType.String });
+        store.Set("S", "{bad", Origin);
+        store.RegisterRange([new VariableDefinition { Path = "S", Type = VarType.VisionPoint }, new VariableDefinition { Path = "T" }]);
+        Assert.Null(store.Get("S")!.Value.Value);
+        Assert.NotNull(store.Get("T"));
+
+        store.Register(new VariableDefinition { Path = "G1/a" });
+        store.Register(new VariableDefinition { Path = "G10/b" });
+        store.RemoveByPrefix("G1");
+        Assert.Null(store.Get("G1/a"));
+        Assert.NotNull(store.Get("G10/b"));
+
+        static string Nested(int depth) => string.Concat(Enumerable.Repeat("R/", depth)) + "v";
+        for (var i = 1; i <= 6; i++) store.Register(new VariableDefinition { Path = Nested(i) });
+        Assert.True(store.RenameByPrefix("R", "R/R"));
+        Assert.All(Enumerable.Range(2, 6), i => Assert.NotNull(store.Get(Nested(i))));
+    }
+
+    [Fact]
     public void ScaleFormulasEvaluateAndBadOnesAreRefused()
     {
         Assert.Equal(15, ScaleFormulaEvaluator.Evaluate("raw*0.1+5", 100), 9);
@@ -116,5 +138,7 @@ public class VariableStoreTests
         Assert.Equal(new VisionPoint(1.5, 2), VariableValueConverter.ConvertValue(VarType.VisionPoint, "{\"X\":1.5,\"Y\":2}"));
         Assert.Equal(0.9, ((MatchResult)VariableValueConverter.ConvertValue(VarType.MatchResult, "{\"X\":1.5,\"Score\":0.9}")!).Score);
         Assert.Equal(true, VariableValueConverter.ConvertValue(VarType.Bool, "2"));
+        Assert.Equal(2, VariableValueConverter.ConvertValue(VarType.Int, 2.9f));
+        Assert.Equal(-3L, VariableValueConverter.ConvertValue(VarType.Long, -3.7f));
     }
 }
