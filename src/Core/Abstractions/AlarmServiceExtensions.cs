@@ -24,8 +24,7 @@ public static class AlarmServiceExtensions
     /// </summary>
     public static Alarm? RaiseAlarm(this IAlarmService service, string alarmCode, string message, string level = "Warning")
     {
-        var parsed = ParseLevel(level);
-        return service.Trigger(alarmCode, message, parsed);
+        return service.Trigger(alarmCode, message, ParseLevel(level));
     }
 
     /// <summary>
