@@ -100,7 +100,7 @@ public abstract class DeviceStateMachine<TState, TTrigger> : IDeviceStateMachine
         }
         // The event is raised outside the lock so handlers may call back into the machine without
         // deadlocking; a handler can therefore observe a newer state than "to".
-        Changed?.Invoke(this, new MachineStateChangedArgs(MachineId, Domain, from, to, trigger.ToString()!));
+        Changed?.Invoke(this, new MachineStateChangedArgs(MachineId, Domain, from, to, trigger.ToString()));
         return true;
     }
 
