@@ -6,7 +6,7 @@ using BRAVANIA.Equipment.States;
 namespace BRAVANIA.Semi.StateMachines;
 
 /// <summary>
-/// BRAVANIA_006_L1 状态 -> E116 绩效状态映射。
+/// L1 状态 -> E116 绩效状态映射。
 /// </summary>
 public static class EquipmentPerformanceMapping
 {
@@ -64,9 +64,9 @@ public static class EquipmentPerformanceMapping
             {
                 // Aborted is probed once per reason and once with null. Since MapAborted always
                 // has a fallback, these probes never report a gap.
-                foreach (var aborted in Enum.GetValues<AbortReason>())
+                foreach (var reason in Enum.GetValues<AbortReason>())
                 {
-                    TryProbe(current, aborted, missing);
+                    TryProbe(current, reason, missing);
                 }
 
                 TryProbe(current, null, missing);
