@@ -6,7 +6,7 @@ using BRAVANIA.Equipment.States;
 namespace BRAVANIA.Semi.StateMachines;
 
 /// <summary>
-/// L1 状态 -> E116 绩效状态映射。
+/// 设备 (BRAVANIA.Equipment) L1 状态 -> E116 绩效状态映射。
 /// </summary>
 public static class EquipmentPerformanceMapping
 {
