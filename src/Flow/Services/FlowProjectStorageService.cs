@@ -79,17 +79,17 @@ public class FlowProjectStorageService
             // Filled in station and flow order, device flows last; BuildIndex relies on that same
             // order to assign files back to stations and device flows.
             var allFlowFiles = new List<string>();
-            // 1. 保存所有流程文件
+            // 保存所有流程文件
             SaveStationFlows(project.Stations, flowsDir, allFlowFiles);
             // 设备级流程在工站流程之后保存，文件名与之一并去重
             SaveStationFlows([new FlowStation { Flows = project.DeviceFlows }], flowsDir, allFlowFiles);
-            // 1a. 保存全局变量文件（没有变量组时删除旧文件，加载时不再带回旧变量）
+            // 保存全局变量文件（没有变量组时删除旧文件，加载时不再带回旧变量）
             var globalVarsPath = Path.Combine(variablesDir, "global.vars.json");
             if (project.GlobalVariables.Count > 0)
                 _jsonStore.WriteAtomic(globalVarsPath, project.GlobalVariables);
             else
                 _fileStorageService.SafeDeleteFile(globalVarsPath);
-            // 2. 构建 project.json 索引
+            // 构建 project.json 索引
             var index = BuildIndex(project, allFlowFiles);
             var indexPath = Path.Combine(dir, "project.json");
             _jsonStore.WriteAtomic(indexPath, index);
