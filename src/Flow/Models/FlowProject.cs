@@ -138,7 +138,7 @@ public class FlowProject
     /// </summary>
     public IEnumerable<(FlowVariable Variable, string Path)> EnumerateFlowVariables()
     {
-        foreach (var group in GlobalVariables.Where(gs => gs is not null))
+        foreach (var group in GlobalVariables.Where(group => group is not null))
         {
             foreach (var variable in group.Variables.Where(variable => variable is not null))
             {
@@ -146,7 +146,7 @@ public class FlowProject
             }
         }
 
-        foreach (var flow in DeviceFlows.Where(gt => gt is not null))
+        foreach (var flow in DeviceFlows.Where(flow => flow is not null))
         {
             // Uses the variable's own Name for the path, not the dictionary key, so the two may
             // differ.
@@ -158,7 +158,7 @@ public class FlowProject
 
         foreach (var station in Stations.Where(station => station is not null))
         {
-            foreach (var group in station.LocalVariables.Where(gu => gu is not null))
+            foreach (var group in station.LocalVariables.Where(group => group is not null))
             {
                 foreach (var variable in group.Variables.Where(variable => variable is not null))
                 {
@@ -167,7 +167,7 @@ public class FlowProject
             }
 
             // Station flow variables are prefixed with the station name, not with "Device".
-            foreach (var flow in station.Flows.Where(gv => gv is not null))
+            foreach (var flow in station.Flows.Where(flow => flow is not null))
             {
                 foreach (var item in flow.LocalVariables.Where(pair => pair.Value is not null))
                 {

@@ -95,7 +95,7 @@ public sealed class ResourceValue : ParamValue
             var raw = context.GetVariable(Ref);
             if (raw is null) return null;
             // Same rule as NodeOutRef: conversion happens only when an expected type is given.
-            return expected is { } s ? VariableValueConverter.ConvertValue(s, raw) : raw;
+            return expected is { } type ? VariableValueConverter.ConvertValue(type, raw) : raw;
         }
 
         // Other resource kinds are returned as the reference itself
