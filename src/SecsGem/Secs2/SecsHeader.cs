@@ -1,4 +1,5 @@
 using System.Buffers.Binary;
+using BRAVANIA.SecsGem.Secs2.Standards;
 
 namespace BRAVANIA.SecsGem.Secs2;
 
@@ -11,28 +12,28 @@ public readonly record struct SecsHeader(
     HsmsMessageType SType,
     uint SystemBytes)
 {
-    public const int Length = 10;
+    public const int Length = HsmsStandard.HeaderLength;
 
     /// <summary>
     /// Both PType and SType must be zero; a nonzero PType with SType 0 counts as not data, so any
     /// body on it is rejected.
     /// </summary>
-    public bool IsDataMessage => PType == 0 && SType == HsmsMessageType.DataMessage;
+    public bool IsDataMessage => PType == HsmsStandard.DataMessagePType && SType == HsmsMessageType.DataMessage;
 
     public static SecsHeader Data(ushort deviceId, byte stream, byte function, bool waitBit, uint systemBytes)
-        => new(deviceId, stream, function, waitBit, 0, HsmsMessageType.DataMessage, systemBytes);
+        => new(deviceId, stream, function, waitBit, HsmsStandard.DataMessagePType, HsmsMessageType.DataMessage, systemBytes);
 
     public static SecsHeader Control(ushort deviceId, HsmsMessageType messageType, uint systemBytes)
-        => new(deviceId, 0, 0, false, 0, messageType, systemBytes);
+        => new(deviceId, HsmsStandard.ControlMessageStream, HsmsStandard.ControlMessageFunction, false, 0, messageType, systemBytes);
 
     public void WriteTo(Span<byte> destination)
     {
         if (destination.Length < Length)
-            throw new ArgumentException($"Destination is shorter than HSMS header length.", nameof(destination));
+            throw new ArgumentException("Destination is shorter than HSMS header length.", nameof(destination));
         BinaryPrimitives.WriteUInt16BigEndian(destination[..2], DeviceId);
         // The wait bit shares byte 2 with the stream, so only streams 0 to 127 round-trip; a
         // higher stream would be read back with the wait bit set.
-        destination[2] = (byte)(Stream | (WaitBit ? 0x80 : 0));
+        destination[2] = (byte)(Stream | (WaitBit ? HsmsStandard.WaitBitMask : 0));
         destination[3] = Function;
         destination[4] = PType;
         destination[5] = (byte)SType;
@@ -52,9 +53,9 @@ public readonly record struct SecsHeader(
         var streamByte = source[2];
         return new SecsHeader(
             BinaryPrimitives.ReadUInt16BigEndian(source[..2]),
-            (byte)(streamByte & 0x7F),
+            (byte)(streamByte & HsmsStandard.StreamMask),
             source[3],
-            (streamByte & 0x80) != 0,
+            (streamByte & HsmsStandard.WaitBitMask) != 0,
             source[4],
             (HsmsMessageType)sType,
             BinaryPrimitives.ReadUInt32BigEndian(source[6..10]));

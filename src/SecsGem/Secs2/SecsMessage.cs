@@ -1,3 +1,5 @@
+using BRAVANIA.SecsGem.Secs2.Standards;
+
 namespace BRAVANIA.SecsGem.Secs2;
 
 public sealed record SecsMessage(
@@ -18,9 +20,9 @@ public sealed record SecsMessage(
     {
         // Stream travels in the low seven bits of its header byte, with the top bit carrying the
         // wait flag, so values above 127 cannot be represented.
-        if (stream > 127)
+        if (stream > HsmsStandard.MaxStream)
         {
-            throw new ArgumentOutOfRangeException(nameof(stream), $"SECS stream must be between 0 and {127}.");
+            throw new ArgumentOutOfRangeException(nameof(stream), $"SECS stream must be between 0 and {HsmsStandard.MaxStream}.");
         }
 
         return new SecsMessage(deviceId, stream, function, waitBit, systemBytes, body);
