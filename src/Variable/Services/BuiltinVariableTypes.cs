@@ -4,7 +4,7 @@ using BRAVANIA.Variable.Models;
 
 namespace BRAVANIA.Variable.Services;
 
-/// <summary>首版变量类型注册：基本数据与视觉（与现有 VarType 1:1 对齐）。</summary>
+/// <summary>内置变量类型注册：基本数据与视觉（与现有 VarType 1:1 对齐）。</summary>
 public static class BuiltinVariableTypes
 {
     private const string CoreOwner = "Core";
@@ -49,15 +49,15 @@ public static class BuiltinVariableTypes
 
     private static void RegisterCategories(IVariableTypeRegistry registry)
     {
-        registry.RegisterCategory(new VariableTypeCategoryInfo { CategoryId = "Basic", DisplayName = "基本数据", SortOrder = 0 });
-        registry.RegisterCategory(new VariableTypeCategoryInfo { CategoryId = "Vision", DisplayName = "视觉", SortOrder = 10 });
+        registry.RegisterCategory(new VariableTypeCategoryInfo { CategoryId = VariableTypeCategoryIds.Basic, DisplayName = "基本数据", SortOrder = 0 });
+        registry.RegisterCategory(new VariableTypeCategoryInfo { CategoryId = VariableTypeCategoryIds.Vision, DisplayName = "视觉", SortOrder = 10 });
         // Motion and FlowControl have no built-in types. GetCategories still lists them, but
         // Normalize skips them when it looks for a category that has items.
-        registry.RegisterCategory(new VariableTypeCategoryInfo { CategoryId = "Motion", DisplayName = "运控", SortOrder = 20 });
-        registry.RegisterCategory(new VariableTypeCategoryInfo { CategoryId = "FlowControl", DisplayName = "流程控制", SortOrder = 30 });
+        registry.RegisterCategory(new VariableTypeCategoryInfo { CategoryId = VariableTypeCategoryIds.Motion, DisplayName = "运控", SortOrder = 20 });
+        registry.RegisterCategory(new VariableTypeCategoryInfo { CategoryId = VariableTypeCategoryIds.FlowControl, DisplayName = "流程控制", SortOrder = 30 });
         // The registry puts a descriptor with a blank Category into "Other", so this sort order of
         // 100 keeps it last.
-        registry.RegisterCategory(new VariableTypeCategoryInfo { CategoryId = "Other", DisplayName = "其它", SortOrder = 100 });
+        registry.RegisterCategory(new VariableTypeCategoryInfo { CategoryId = VariableTypeCategoryIds.Other, DisplayName = "其它", SortOrder = 100 });
     }
 
     private static void RegisterBasic(IVariableTypeRegistry registry, string typeId, VarType varType, string displayName, int sortOrder)
@@ -67,7 +67,7 @@ public static class BuiltinVariableTypes
             TypeId = typeId,
             VarType = varType,
             DisplayName = displayName,
-            Category = "Basic",
+            Category = VariableTypeCategoryIds.Basic,
             SortOrder = sortOrder,
             OwnerPluginId = CoreOwner
         });
@@ -80,7 +80,7 @@ public static class BuiltinVariableTypes
             TypeId = typeId,
             VarType = varType,
             DisplayName = displayName,
-            Category = "Vision",
+            Category = VariableTypeCategoryIds.Vision,
             SortOrder = sortOrder,
             OwnerPluginId = CoreOwner
         });

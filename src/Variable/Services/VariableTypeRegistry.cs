@@ -66,7 +66,7 @@ public sealed class VariableTypeRegistry : IVariableTypeRegistry
         var typeId = descriptor.TypeId.Trim();
         // A descriptor with a blank category goes into "Other", so every stored descriptor has a
         // non-empty, trimmed Category.
-        var category = string.IsNullOrWhiteSpace(descriptor.Category) ? "Other" : descriptor.Category.Trim();
+        var category = string.IsNullOrWhiteSpace(descriptor.Category) ? VariableTypeCategoryIds.Other : descriptor.Category.Trim();
         var normalized = descriptor with { TypeId = typeId, Category = category };
         // An id registered again gives up the VarType it no longer has, unless another id took
         // that VarType since.
@@ -97,7 +97,7 @@ public sealed class VariableTypeRegistry : IVariableTypeRegistry
         // This covers types whose category was never registered, so no type ends up without a
         // category in the list.
         var usedCategoryIds = _types.Values
-            .Select(d => d.Category ?? "Other")
+            .Select(d => d.Category ?? VariableTypeCategoryIds.Other)
             .Distinct(StringComparer.OrdinalIgnoreCase);
 
         var byId = new Dictionary<string, VariableTypeCategoryInfo>(StringComparer.OrdinalIgnoreCase);
@@ -154,7 +154,7 @@ public sealed class VariableTypeRegistry : IVariableTypeRegistry
             return descriptor.Category!;
         }
 
-        return "Other";
+        return VariableTypeCategoryIds.Other;
     }
 
     public IReadOnlyList<VariableTypeDescriptor> GetAll()

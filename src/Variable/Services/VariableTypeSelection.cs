@@ -30,7 +30,7 @@ public static class VariableTypeSelection
                 // No category has any types, so the typeId is passed through without checking it.
                 // An empty string is passed through too, and "string" is used only when typeId is
                 // null.
-                return ("Basic", typeId?.Trim() ?? "string");
+                return (VariableTypeCategoryIds.Basic, typeId?.Trim() ?? "string");
             }
             resolvedCategoryId = anyCategory.CategoryId;
             items = registry.GetTypeItemsByCategory(resolvedCategoryId);
