@@ -70,7 +70,7 @@ namespace BRAVANIA.Variable.Models
             VarType.Long => 0L,
             VarType.Double => 0.0,
             VarType.String => string.Empty,
-            _ => IsVisionType(type) ? null : null
+            _ => null
         };
 
         /// <summary>
@@ -121,10 +121,10 @@ namespace BRAVANIA.Variable.Models
         /// Accepts "true"/"false" in any letter case, then numeric text where any non-zero number
         /// is true, e.g. "2" gives true and "0" gives false. Anything else gives false.
         /// </summary>
-        private static bool ToBool(object v)
+        private static bool ToBool(object value)
         {
-            if (v is bool b) return b;
-            var s = v.ToString();
+            if (value is bool b) return b;
+            var s = value.ToString();
             if (bool.TryParse(s, out var parsed)) return parsed;
             if (double.TryParse(s, out var d)) return d != 0;
             return false;
@@ -134,36 +134,36 @@ namespace BRAVANIA.Variable.Models
         /// Casts are unchecked: a long outside the int range wraps, and a double or float is
         /// truncated toward zero, e.g. 2.9 gives 2. Text that does not parse gives 0.
         /// </summary>
-        private static int ToInt(object v)
+        private static int ToInt(object value)
         {
-            if (v is int i) return i;
-            if (v is long l) return (int)l;
-            if (v is double d) return (int)d;
-            if (v is float f) return (int)f;
-            if (v is short s) return s;
-            return int.TryParse(v.ToString(), out var r) ? r : 0;
+            if (value is int i) return i;
+            if (value is long l) return (int)l;
+            if (value is double d) return (int)d;
+            if (value is float f) return (int)f;
+            if (value is short s) return s;
+            return int.TryParse(value.ToString(), out var parsed) ? parsed : 0;
         }
 
-        private static long ToLong(object v)
+        private static long ToLong(object value)
         {
-            if (v is long l) return l;
-            if (v is int i) return i;
+            if (value is long l) return l;
+            if (value is int i) return i;
             // Truncates toward zero, e.g. -3.7 gives -3.
-            if (v is double d) return (long)d;
-            if (v is float f) return (long)f;
-            return long.TryParse(v.ToString(), out var r) ? r : 0L;
+            if (value is double d) return (long)d;
+            if (value is float f) return (long)f;
+            return long.TryParse(value.ToString(), out var parsed) ? parsed : 0L;
         }
 
-        private static double ToDouble(object v)
+        private static double ToDouble(object value)
         {
-            if (v is double d) return d;
-            if (v is float f) return f;
-            if (v is int i) return i;
-            if (v is long l) return l;
+            if (value is double d) return d;
+            if (value is float f) return f;
+            if (value is int i) return i;
+            if (value is long l) return l;
             // Invariant culture is tried first, so "1.5" reads as 1.5 on every machine. Current
             // culture is the fallback, so "1,5" still parses where comma is the decimal separator.
             // Unparseable text gives 0.0.
-            var s = v.ToString()?.Trim() ?? string.Empty;
+            var s = value.ToString()?.Trim() ?? string.Empty;
             if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var invariant)) return invariant;
             return double.TryParse(s, NumberStyles.Float, CultureInfo.CurrentCulture, out var current) ? current : 0.0;
         }

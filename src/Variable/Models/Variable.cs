@@ -93,12 +93,12 @@ namespace BRAVANIA.Variable.Models
         /// Accepts "true"/"false" first, then any number, so "2" and "0.5" are true and "0" is
         /// false; unparseable text is false.
         /// </summary>
-        private static bool ToBool(object v)
+        private static bool ToBool(object value)
         {
-            if (v is bool b)
+            if (value is bool b)
                 return b;
 
-            string s = v.ToString()!;
+            string s = value.ToString()!;
             if (bool.TryParse(s, out bool result))
                 return result;
 
@@ -110,71 +110,71 @@ namespace BRAVANIA.Variable.Models
             return false;
         }
 
-        private static int ToInt(object v)
+        private static int ToInt(object value)
         {
-            if (v is int i)
+            if (value is int i)
                 return i;
 
-            if (v is short sh)
+            if (value is short sh)
                 return sh;
 
             // The cast truncates toward zero, so 3.9 becomes 3 and -3.9 becomes -3.
-            if (v is double d)
+            if (value is double d)
                 return (int)d;
 
-            if (v is float f)
+            if (value is float f)
                 return (int)f;
 
             // Values outside int range wrap rather than clamp, since the cast is unchecked by
             // default.
-            if (v is long l)
+            if (value is long l)
                 return (int)l;
 
             // Integer text only: "3.5" fails here and the result is 0.
-            if (int.TryParse(v.ToString(), out int result))
+            if (int.TryParse(value.ToString(), out int result))
                 return result;
 
             return 0;
         }
 
-        private static long ToLong(object v)
+        private static long ToLong(object value)
         {
-            if (v is long l)
+            if (value is long l)
                 return l;
 
-            if (v is int i)
+            if (value is int i)
                 return i;
 
             // Truncates toward zero like ToInt, so 2.7 becomes 2.
-            if (v is double d)
+            if (value is double d)
                 return (long)d;
 
-            if (v is float f)
+            if (value is float f)
                 return (long)f;
 
-            if (long.TryParse(v.ToString(), out long result))
+            if (long.TryParse(value.ToString(), out long result))
                 return result;
 
             return 0;
         }
 
-        private static double ToDouble(object v)
+        private static double ToDouble(object value)
         {
-            if (v is double d)
+            if (value is double d)
                 return d;
 
-            if (v is float f)
+            if (value is float f)
                 return f;
 
-            if (v is int i)
+            if (value is int i)
                 return i;
 
-            if (v is long l)
+            if (value is long l)
                 return l;
 
             // Invariant culture is tried first so "1.5" reads as 1.5 everywhere; the current
             // culture only catches forms like "1,5" that the invariant parse rejects.
-            string text = v.ToString()?.Trim() ?? string.Empty;
+            string text = value.ToString()?.Trim() ?? string.Empty;
 
             if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double result))
                 return result;
@@ -196,8 +196,8 @@ namespace BRAVANIA.Variable.Models
 
             if (value is JToken json)
             {
-                T? obj = json.ToObject<T>();
-                return obj ?? GetDefaultValueForVision<T>();
+                T? result = json.ToObject<T>();
+                return result ?? GetDefaultValueForVision<T>();
             }
 
             if (value is string s)
@@ -212,8 +212,8 @@ namespace BRAVANIA.Variable.Models
                 if (text.StartsWith("{", StringComparison.Ordinal)
                     || text.StartsWith("[", StringComparison.Ordinal))
                 {
-                    T? obj = JsonConvert.DeserializeObject<T>(text);
-                    return obj ?? GetDefaultValueForVision<T>();
+                    T? result = JsonConvert.DeserializeObject<T>(text);
+                    return result ?? GetDefaultValueForVision<T>();
                 }
             }
 

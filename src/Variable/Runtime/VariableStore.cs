@@ -131,9 +131,9 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
                 // so the write is suppressed and no edge is produced.
                 if (old.Quality == quality && definition.Deadband > 0
                     && IsNumeric(definition.Type)
-                    && TryToDouble(old.Value, out var o)
-                    && TryToDouble(engValue, out var n)
-                    && Math.Abs(n - o) < definition.Deadband)
+                    && TryToDouble(old.Value, out var oldNumber)
+                    && TryToDouble(engValue, out var newNumber)
+                    && Math.Abs(newNumber - oldNumber) < definition.Deadband)
                 {
                     return Trace(slot, origin, engValue, WriteVerdict.DeadbandSuppressed, old.Version);
                 }
@@ -641,7 +641,7 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
     {
         lock (_defLock)
         {
-            // Reset drops bindings, transient run variables and prefix owners are kept;
+            // Reset drops bindings and transient run variables, while prefix owners are kept;
             // subscribers get one Reset change instead of per-variable removes.
             _slots.Clear();
             _byId.Clear();
@@ -929,7 +929,7 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
         {
             return Equals(oldValue, newValue);
         }
-        return TryToDouble(oldValue, out var o) && TryToDouble(newValue, out var n) && o.Equals(n);
+        return TryToDouble(oldValue, out var oldNumber) && TryToDouble(newValue, out var newNumber) && oldNumber.Equals(newNumber);
     }
 
     /// <summary>
@@ -945,12 +945,12 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
         }
         // Only the first segment, with the system prefix excluded, is used to look up a registered
         // owner.
-        var leaf = Models.VariablePath.Segments(path, stripGlobalPrefix: true);
-        if (leaf.Length == 0)
+        var segments = Models.VariablePath.Segments(path, stripGlobalPrefix: true);
+        if (segments.Length == 0)
         {
             return null;
         }
-        return _prefixOwners.TryGetValue(leaf[0], out var owner) ? owner : null;
+        return _prefixOwners.TryGetValue(segments[0], out var owner) ? owner : null;
     }
 
     private static void EnsureId(VariableDefinition definition)
@@ -1110,9 +1110,9 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
     /// <summary>订阅匹配语义：空前缀 = 全量；以 "/" 结尾 = 组/子树；否则精确路径。</summary>
     private abstract class SubscriptionBase
     {
-        protected readonly string Match_;
+        protected readonly string _match;
 
-        protected SubscriptionBase(string match) => Match_ = match;
+        protected SubscriptionBase(string match) => _match = match;
 
         public bool Matches(string path)
         {
@@ -1121,13 +1121,13 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
                 return false;
             }
             // An empty match key subscribes to every variable.
-            if (Match_.Length == 0)
+            if (_match.Length == 0)
             {
                 return true;
             }
-            return Match_.EndsWith("/", StringComparison.Ordinal)
-                ? path.StartsWith(Match_, StringComparison.OrdinalIgnoreCase)
-                : string.Equals(path, Match_, StringComparison.OrdinalIgnoreCase);
+            return _match.EndsWith("/", StringComparison.Ordinal)
+                ? path.StartsWith(_match, StringComparison.OrdinalIgnoreCase)
+                : string.Equals(path, _match, StringComparison.OrdinalIgnoreCase);
         }
     }
 
@@ -1177,7 +1177,7 @@ public sealed class VariableStore : IVariableService, IVariableDiagnostics
             }
         }
 
-        public SubscriptionStats Stats() => new(Match_, _queue.Count, Interlocked.Read(ref _overflow));
+        public SubscriptionStats Stats() => new(_match, _queue.Count, Interlocked.Read(ref _overflow));
 
         public void Dispose()
         {
