@@ -50,11 +50,11 @@ public class GeometryTests
         var l1 = new LineResult { StartX = 0, StartY = 0, EndX = -10, EndY = 0.5 };
         var l2 = new LineResult { StartX = -2, StartY = 1, EndX = -10, EndY = -0.5 };
         Assert.True(DistanceCalculation.LinesIntersect(l1, l2, out _, out _));
-        Assert.Equal(0, DistanceCalculation.LinesToLine(l1, l2));
+        Assert.Equal(0, DistanceCalculation.LineToLine(l1, l2));
 
         var parallel = new LineResult { StartX = 0, StartY = 2, EndX = 10, EndY = 2 };
-        Assert.Equal(2, DistanceCalculation.LinesToLine(new LineResult { EndX = 10 }, parallel));
-        Assert.Equal(2, DistanceCalculation.LinesToLine(new LineResult { EndX = 10 }, new LineResult { StartX = 15, StartY = 2, EndX = 5, EndY = 2 }));
-        Assert.Equal(2, DistanceCalculation.LinesToLine(new LineResult { StartX = 4, EndX = 6 }, parallel));
+        Assert.Equal(2, DistanceCalculation.LineToLine(new LineResult { EndX = 10 }, parallel));
+        Assert.Equal(2, DistanceCalculation.LineToLine(new LineResult { EndX = 10 }, new LineResult { StartX = 15, StartY = 2, EndX = 5, EndY = 2 }));
+        Assert.Equal(2, DistanceCalculation.LineToLine(new LineResult { StartX = 4, EndX = 6 }, parallel));
     }
 }

@@ -63,8 +63,8 @@ public static class CircleFitting
         double cx = a / 2;
         double cy = b / 2;
         // This solves for c = mean(x²+y²) − a·mean(x) − b·mean(y). Then r² = cx² + cy² + c.
-        double r = (sumX2 + sumY2 - a * sumX - b * sumY) / n;
-        r = Math.Sqrt(cx * cx + cy * cy + r);
+        double c = (sumX2 + sumY2 - a * sumX - b * sumY) / n;
+        double r = Math.Sqrt(cx * cx + cy * cy + c);
 
         // The error is the RMS of the radial residual |dist − r| over the points that were given.
         double fittingError = ComputeFittingError(pointsX, pointsY, cx, cy, r);

@@ -66,7 +66,7 @@ public static class DistanceCalculation
     /// <summary>
     /// 计算两条直线的距离（平行线特殊处理）
     /// </summary>
-    public static double LinesToLine(LineResult line1, LineResult line2)
+    public static double LineToLine(LineResult line1, LineResult line2)
     {
         // 计算两条直线的方向向量
         double dx1 = line1.EndX - line1.StartX;
