@@ -105,9 +105,9 @@ namespace BRAVANIA.Vision.Algorithms.TemplateMatching
         private MatchResult? FindBestMatch(byte[] searchImage, int width, int height)
         {
             // The lowest SAD wins, and ties keep the first position in row-major order. If the
-            // template is larger than the image, no position is tried and bestScore stays at
+            // template is larger than the image, no position is tried and bestSad stays at
             // MaxValue.
-            double bestScore = double.MaxValue;
+            double bestSad = double.MaxValue;
             int bestX = 0, bestY = 0;
 
             for (int y = 0; y <= height - _templateHeight; y++)
@@ -116,9 +116,9 @@ namespace BRAVANIA.Vision.Algorithms.TemplateMatching
                 {
                     double sad = ComputeSad(searchImage, width, x, y);
 
-                    if (sad < bestScore)
+                    if (sad < bestSad)
                     {
-                        bestScore = sad;
+                        bestSad = sad;
                         bestX = x;
                         bestY = y;
                     }
@@ -128,7 +128,7 @@ namespace BRAVANIA.Vision.Algorithms.TemplateMatching
             // 归一化SAD分数
             double maxSad = _templateWidth * _templateHeight * 255.0;
             // Example: an 10x10 template has maxSad 25500, and a SAD of 2550 gives a score of 0.9.
-            double normalizedScore = 1.0 - (bestScore / maxSad);
+            double normalizedScore = 1.0 - (bestSad / maxSad);
 
             return new MatchResult
             {
@@ -235,19 +235,19 @@ namespace BRAVANIA.Vision.Algorithms.TemplateMatching
             MatchResult match, double maxOverlap)
         {
             // This converts the reported centre back to the top-left index used in the score map.
-            int cx = (int)(match.X - _templateWidth / 2.0);
-            int cy = (int)(match.Y - _templateHeight / 2.0);
+            int peakX = (int)(match.X - _templateWidth / 2.0);
+            int peakY = (int)(match.Y - _templateHeight / 2.0);
 
             // The blanked box is (1 - maxOverlap) of the template size, centred on the match.
-            // Example: a 40-pixel template with maxOverlap 0.5 clears 21 cells, from cx-10 to
-            // cx+10. Up to maxOverlap 1 the peak cell itself is cleared, so it is not found again.
+            // Example: a 40-pixel template with maxOverlap 0.5 clears 21 cells, from peakX-10 to
+            // peakX+10. Up to maxOverlap 1 the peak cell itself is cleared, so it is not found again.
             int suppressW = (int)(_templateWidth * (1 - maxOverlap));
             int suppressH = (int)(_templateHeight * (1 - maxOverlap));
 
-            int startX = Math.Max(0, cx - suppressW / 2);
-            int endX = Math.Min(scoreMap.GetLength(1), cx + suppressW / 2 + 1);
-            int startY = Math.Max(0, cy - suppressH / 2);
-            int endY = Math.Min(scoreMap.GetLength(0), cy + suppressH / 2 + 1);
+            int startX = Math.Max(0, peakX - suppressW / 2);
+            int endX = Math.Min(scoreMap.GetLength(1), peakX + suppressW / 2 + 1);
+            int startY = Math.Max(0, peakY - suppressH / 2);
+            int endY = Math.Min(scoreMap.GetLength(0), peakY + suppressH / 2 + 1);
 
             for (int y = startY; y < endY; y++)
             {
@@ -270,35 +270,35 @@ namespace BRAVANIA.Vision.Algorithms.TemplateMatching
         public static MatchResult? RefineMatchPosition(byte[] searchImage, int width, int height,
             MatchResult coarseMatch, byte[] templateData, int templateWidth, int templateHeight)
         {
-            // Despite its name, this is the top-left corner of the coarse match, not the centre.
-            int centerX = (int)(coarseMatch.X - templateWidth / 2.0);
-            int centerY = (int)(coarseMatch.Y - templateHeight / 2.0);
+            // This is the top-left corner of the coarse match, not the centre.
+            int topLeftX = (int)(coarseMatch.X - templateWidth / 2.0);
+            int topLeftY = (int)(coarseMatch.Y - templateHeight / 2.0);
 
             // The +/-1 neighbours must stay inside the image, so matches on or next to the border
             // are returned unrefined.
-            if (centerX <= 0 || centerX >= width - templateWidth - 1 ||
-                centerY <= 0 || centerY >= height - templateHeight - 1)
+            if (topLeftX <= 0 || topLeftX >= width - templateWidth - 1 ||
+                topLeftY <= 0 || topLeftY >= height - templateHeight - 1)
             {
                 return coarseMatch;
             }
 
             // 计算中心及上下左右相邻位置的NCC分数
-            double score00 = ComputeNccScore(searchImage, width, templateData, templateWidth, templateHeight, centerX, centerY);
-            // The names give the offset: _1 is -1 and 10 is +1 in x, while 0_1 and 01 are -1 and
-            // +1 in y.
-            double score_1 = ComputeNccScore(searchImage, width, templateData, templateWidth, templateHeight, centerX - 1, centerY);
-            double score_10 = ComputeNccScore(searchImage, width, templateData, templateWidth, templateHeight, centerX + 1, centerY);
-            double score0_1 = ComputeNccScore(searchImage, width, templateData, templateWidth, templateHeight, centerX, centerY - 1);
-            double score01 = ComputeNccScore(searchImage, width, templateData, templateWidth, templateHeight, centerX, centerY + 1);
+            double scoreCenter = ComputeNccScore(searchImage, width, templateData, templateWidth, templateHeight, topLeftX, topLeftY);
+            // Left and right are the cells at -1 and +1 in x, while up and down are the cells at -1
+            // and +1 in y.
+            double scoreLeft = ComputeNccScore(searchImage, width, templateData, templateWidth, templateHeight, topLeftX - 1, topLeftY);
+            double scoreRight = ComputeNccScore(searchImage, width, templateData, templateWidth, templateHeight, topLeftX + 1, topLeftY);
+            double scoreUp = ComputeNccScore(searchImage, width, templateData, templateWidth, templateHeight, topLeftX, topLeftY - 1);
+            double scoreDown = ComputeNccScore(searchImage, width, templateData, templateWidth, templateHeight, topLeftX, topLeftY + 1);
 
             // 二次插值求偏移
-            double dx = ParabolicInterpolation(score_1, score00, score_10);
-            double dy = ParabolicInterpolation(score0_1, score00, score01);
+            double dx = ParabolicInterpolation(scoreLeft, scoreCenter, scoreRight);
+            double dy = ParabolicInterpolation(scoreUp, scoreCenter, scoreDown);
 
             return new MatchResult
             {
-                X = centerX + templateWidth / 2.0 + dx,
-                Y = centerY + templateHeight / 2.0 + dy,
+                X = topLeftX + templateWidth / 2.0 + dx,
+                Y = topLeftY + templateHeight / 2.0 + dy,
                 Angle = coarseMatch.Angle,
                 Scale = coarseMatch.Scale,
                 Score = coarseMatch.Score
