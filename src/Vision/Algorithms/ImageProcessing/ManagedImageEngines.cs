@@ -311,23 +311,23 @@ public sealed class ManagedImagePreprocessor : IImagePreprocessor
             {
                 var sum = 0;
                 var count = 0;
-                for (var sourceY = -radius; sourceY <= radius; sourceY++)
+                for (var offsetY = -radius; offsetY <= radius; offsetY++)
                 {
-                    var yy = y + sourceY;
-                    if (yy < 0 || yy >= image.Height)
+                    var sourceY = y + offsetY;
+                    if (sourceY < 0 || sourceY >= image.Height)
                     {
                         continue;
                     }
 
-                    for (var sourceX = -radius; sourceX <= radius; sourceX++)
+                    for (var offsetX = -radius; offsetX <= radius; offsetX++)
                     {
-                        var xx = x + sourceX;
-                        if (xx < 0 || xx >= image.Width)
+                        var sourceX = x + offsetX;
+                        if (sourceX < 0 || sourceX >= image.Width)
                         {
                             continue;
                         }
 
-                        sum += image.Data[(yy * image.Width) + xx];
+                        sum += image.Data[(sourceY * image.Width) + sourceX];
                         count++;
                     }
                 }
