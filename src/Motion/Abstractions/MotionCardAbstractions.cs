@@ -272,13 +272,13 @@ public static class MotionCardAxisStateRefresher
         ArgumentNullException.ThrowIfNull(card);
         if (!card.IsInitialized || card.AxisCount <= 0) return;
         var axes = card.Axes;
-        var nc = card as IAxisStatusNormalizer;
+        var normalizer = card as IAxisStatusNormalizer;
         // The loop only covers indices that exist both on the card and in Axes. For example,
         // AxisCount 8 with 6 axis objects refreshes axes 0..5.
         var axisCount = Math.Min(card.AxisCount, axes.Count);
         // Each axis is read on its own parallel iteration, so the card's per-axis reads must
         // tolerate being called from several threads at once.
-        System.Threading.Tasks.Parallel.For(0, axisCount, axisNo => RefreshOne(card, axes, nc, axisNo));
+        System.Threading.Tasks.Parallel.For(0, axisCount, axisNo => RefreshOne(card, axes, normalizer, axisNo));
     }
 
     /// <summary>单轴刷新。</summary>
@@ -293,7 +293,7 @@ public static class MotionCardAxisStateRefresher
         RefreshOne(card, axes, card as IAxisStatusNormalizer, axisNo);
     }
 
-    private static void RefreshOne(IMotionCard card, IReadOnlyList<IAxis> axes, IAxisStatusNormalizer? nc, int axisNo)
+    private static void RefreshOne(IMotionCard card, IReadOnlyList<IAxis> axes, IAxisStatusNormalizer? normalizer, int axisNo)
     {
         // Only AxisState instances can be written to; any other IAxis implementation is skipped
         // unchanged.
@@ -314,9 +314,9 @@ public static class MotionCardAxisStateRefresher
         // With a normalizer the vendor raw status becomes MotionStatus flags; without one the raw
         // bits are cast directly and must already match the flag layout.
         if (card.GetAxisStatus(axisNo, out var rawStatus) == 0)
-            axis.Status = (MotionStatus)(nc is not null
-                ? (int)nc.NormalizeAxisStatus(axisNo, rawStatus)
-                : rawStatus);
+            axis.Status = normalizer is not null
+                ? normalizer.NormalizeAxisStatus(axisNo, rawStatus)
+                : (MotionStatus)rawStatus;
 
         // A done value of 0 means the axis has not finished, so it is treated as moving; any
         // nonzero value means stopped.

@@ -33,7 +33,7 @@ namespace BRAVANIA.Motion.Models
         /// </summary>
         public global::BRAVANIA.Motion.Trajectory.Trajectory ToServiceModel()
         {
-            var trajectory = new global::BRAVANIA.Motion.Trajectory.Trajectory
+            return new global::BRAVANIA.Motion.Trajectory.Trajectory
             {
                 TrajId = TrajId,
                 Name = Name,
@@ -47,7 +47,6 @@ namespace BRAVANIA.Motion.Models
                     ? Points[0].Velocity
                     : 100d,
             };
-            return trajectory;
         }
 
         public static Trajectory FromServiceModel(global::BRAVANIA.Motion.Trajectory.Trajectory source)

@@ -59,8 +59,7 @@ public static class PointMotionExecutor
 
         try
         {
-            var completed = await ExecuteAxisGroupsAsync(axisCoordinator, point.MotionMode, axes, logger, waitForCompletion, ct).ConfigureAwait(false);
-            return completed;
+            return await ExecuteAxisGroupsAsync(axisCoordinator, point.MotionMode, axes, logger, waitForCompletion, ct).ConfigureAwait(false);
         }
         catch (OperationCanceledException)
         {

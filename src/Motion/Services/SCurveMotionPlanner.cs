@@ -51,10 +51,10 @@ public sealed class SCurveMotionPlanner
 
         // The triangular case peaks only at the higher boundary speed, which makes it the shortest
         // distance any profile can cover.
-        var endVelocityPeak = Math.Max(requestedStartVelocity, requestedEndVelocity);
-        var accelerationEndVelocityPlan = CreateAccelerationPhase(requestedStartVelocity, endVelocityPeak, maxAcceleration, maxJerk);
-        var decelerationEndVelocityPlan = CreateAccelerationPhase(requestedEndVelocity, endVelocityPeak, maxDeceleration, maxJerk);
-        var triangularDistance = accelerationEndVelocityPlan.Distance + decelerationEndVelocityPlan.Distance;
+        var triangularPeakVelocity = Math.Max(requestedStartVelocity, requestedEndVelocity);
+        var accelerationTriangularPlan = CreateAccelerationPhase(requestedStartVelocity, triangularPeakVelocity, maxAcceleration, maxJerk);
+        var decelerationTriangularPlan = CreateAccelerationPhase(requestedEndVelocity, triangularPeakVelocity, maxDeceleration, maxJerk);
+        var triangularDistance = accelerationTriangularPlan.Distance + decelerationTriangularPlan.Distance;
 
         var isFeasible = true;
         double peakVelocityMmPerSec;
@@ -66,9 +66,9 @@ public sealed class SCurveMotionPlanner
         // flagged infeasible; the planned distance then exceeds the request.
         if (targetDistanceMm + Epsilon < triangularDistance)
         {
-            peakVelocityMmPerSec = endVelocityPeak;
-            accelerationPlan = accelerationEndVelocityPlan;
-            decelerationPlan = decelerationEndVelocityPlan;
+            peakVelocityMmPerSec = triangularPeakVelocity;
+            accelerationPlan = accelerationTriangularPlan;
+            decelerationPlan = decelerationTriangularPlan;
             cruiseDistance = 0d;
             isFeasible = false;
         }
@@ -334,11 +334,11 @@ public sealed class SCurveMotionPlanner
             };
         }
 
-        var constantPhaseDuration = jerkTime + constantAccelerationTime;
+        var constantPhaseEndTime = jerkTime + constantAccelerationTime;
         var constantPhasePosition = phaseOnePosition + phaseOneVelocity * constantAccelerationTime + 0.5d * phasePlan.PeakAcceleration * constantAccelerationTime * constantAccelerationTime;
         var constantPhaseVelocity = phaseOneVelocity + phasePlan.PeakAcceleration * constantAccelerationTime;
 
-        var transitionTime = currentTime - constantPhaseDuration;
+        var transitionTime = currentTime - constantPhaseEndTime;
         var transitionAcceleration = phasePlan.PeakAcceleration - jerk * transitionTime;
         var transitionVelocity = constantPhaseVelocity + phasePlan.PeakAcceleration * transitionTime - 0.5d * jerk * transitionTime * transitionTime;
         var transitionPosition = constantPhasePosition + constantPhaseVelocity * transitionTime

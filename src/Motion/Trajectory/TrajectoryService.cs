@@ -37,8 +37,7 @@ namespace BRAVANIA.Motion.Trajectory
             if (File.Exists(_configPath))
                 return;
 
-            var defaultList = new Dictionary<string, Trajectory>();
-            _jsonStore.WriteAtomic(_configPath, defaultList);
+            _jsonStore.WriteAtomic(_configPath, new Dictionary<string, Trajectory>());
         }
 
         public void Load()
@@ -100,8 +99,8 @@ namespace BRAVANIA.Motion.Trajectory
 
         public Trajectory GetTrajectory(string name)
         {
-            _trajectories.TryGetValue(name, out var t);
-            return t;
+            _trajectories.TryGetValue(name, out var trajectory);
+            return trajectory;
         }
         public void AddTrajectory(Trajectory trajectory)
         {
