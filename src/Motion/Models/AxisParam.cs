@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 namespace BRAVANIA.Motion.Models
 {
     /// <summary>
-    /// 轴完整参数集（V1.0）。
+    /// 轴完整参数集。
     /// 涵盖运动参数、安全限位、到位判定全量字段。
     /// 支持 INotifyPropertyChanged：任何属性变更自动通知 UI，可直接双向绑定。
     /// </summary>

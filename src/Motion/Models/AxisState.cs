@@ -4,7 +4,7 @@ using BRAVANIA.Motion.Enums;
 namespace BRAVANIA.Motion.Models
 {
     /// <summary>
-    /// 轴实时状态（V1.0）。
+    /// 轴实时状态。
     /// 非锁存信号（RealTime）：轮询刷新频率独立于任务执行。
     /// </summary>
     public class AxisState : IAxis

@@ -3,7 +3,7 @@ using BRAVANIA.Motion.Enums;
 namespace BRAVANIA.Motion.Models
 {
     /// <summary>
-    /// 单个 I/O 点参数（V1.0）。
+    /// 单个 I/O 点参数。
     /// </summary>
     public class IoPoint
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace BRAVANIA.Motion.Models
 {
     /// <summary>
-    /// 运动曲线数据（V1.0）。
+    /// 运动曲线数据。
     /// </summary>
     public class MotionCurveData
     {

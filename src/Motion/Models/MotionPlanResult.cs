@@ -1,7 +1,7 @@
 namespace BRAVANIA.Motion.Models
 {
     /// <summary>
-    /// 梯形规划结果（V1.2）。
+    /// 梯形规划结果。
     /// </summary>
     public sealed class MotionPlanResult
     {
