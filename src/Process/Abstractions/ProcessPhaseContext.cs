@@ -71,7 +71,7 @@ public sealed class ProcessPhaseContext
         if (snap.Value.Quality == VarQuality.Bad) return null;
         try
         {
-            return snap.Value.Value is IConvertible c ? c.ToDouble(null) : null;
+            return snap.Value.Value is IConvertible convertible ? convertible.ToDouble(null) : null;
         }
         catch (FormatException)
         {
@@ -88,11 +88,11 @@ public sealed class ProcessPhaseContext
         if (_variableService is null) return null;
         var varPath = ResolveVariablePath(key);
         if (varPath is null) return null;
-        return _variableService.SubscribeEdges(varPath, e =>
+        return _variableService.SubscribeEdges(varPath, edge =>
         {
             // Non-convertible edge values are dropped rather than reported.
-            if (e.Value is IConvertible c)
-                onChange(c.ToDouble(null));
+            if (edge.Value is IConvertible convertible)
+                onChange(convertible.ToDouble(null));
         });
     }
 
@@ -120,7 +120,7 @@ public sealed class ProcessPhaseContext
         if (param?.Value is null || !param.IsValid) return defaultValue;
         // Text and parse both use the invariant culture, so a dot is the decimal separator on
         // every machine.
-        return double.TryParse(Convert.ToString(param.Value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, out var d) ? d : defaultValue;
+        return double.TryParse(Convert.ToString(param.Value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, out var parsed) ? parsed : defaultValue;
     }
 
     /// <summary>

@@ -30,10 +30,10 @@ public static class ProcessActionRunner
         // WhenAll waits for every action even after one fails; the first failure in list order is
         // returned, not the first in time.
         var results = await Task.WhenAll(tasks).ConfigureAwait(false);
-        foreach (var r in results)
+        foreach (var result in results)
         {
-            if (!r.Success)
-                return r;
+            if (!result.Success)
+                return result;
         }
         return ProcessActionResult.Ok();
     }
