@@ -60,7 +60,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
         // share a VID, because GroupBy keeps source order and First takes the earliest.
         return statusVariables
             .Concat(dataVariables)
-            .Concat(GetBuiltInPhase3Variables())
+            .Concat(GetBuiltInVariables())
             .GroupBy(variable => variable.Vid)
             .Select(group => group.First())
             .OrderBy(variable => variable.Vid)
@@ -104,13 +104,13 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
         // overrides a built-in with the same RPTID.
         IEnumerable<SecsGemReportDefinition> definitions = _settingsService.LoadReportDefinitions()
             .Where(definition => definition.RptId is >= 6000u and <= 6999u)
-            .Concat(GetBuiltInPhase3Reports())
+            .Concat(GetBuiltInReports())
             .GroupBy(definition => definition.RptId)
             .Select(group => group.First());
 
         // Host-defined reports come last, so Last() lets them replace configured or built-in
         // reports with the same RPTID.
-        var reports = definitions
+        return definitions
             .Concat(hostDynamicState?.GetReports() ?? [])
             .GroupBy(definition => definition.RptId)
             .Select(group => group.Last())
@@ -120,8 +120,6 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
                 definition.Name,
                 ParseIds(definition.VariableIdsText).ToArray()))
             .ToList();
-
-        return reports;
     }
 
     public bool TryGetReport(uint reportId, out SecsGemReportModel report, SecsGemHostDynamicState? hostDynamicState = null)
@@ -135,7 +133,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
         // Configured events override built-ins with the same CEID. The output keeps source order
         // and is not sorted.
         return _settingsService.LoadEventDefinitions()
-            .Concat(GetBuiltInPhase3Events())
+            .Concat(GetBuiltInEvents())
             .GroupBy(definition => definition.CeId)
             .Select(group => group.First())
             .Select(definition =>
@@ -209,7 +207,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
             return string.Empty;
         }
 
-        // Ids match GetBuiltInPhase3Variables. Adding a built-in variable needs a case here too,
+        // Ids match GetBuiltInVariables. Adding a built-in variable needs a case here too,
         // or it reads as empty.
         return vid switch
         {
@@ -240,7 +238,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     /// These take VIDs 2000–2018, but a configured variable with the same VID replaces them in
     /// GetVariables.
     /// </summary>
-    private static IReadOnlyList<SecsGemVariableModel> GetBuiltInPhase3Variables()
+    private static IReadOnlyList<SecsGemVariableModel> GetBuiltInVariables()
     {
         return
         [
@@ -283,7 +281,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     /// RPTIDs 6100–6103 sit inside the 6000–6999 window, so a configured report with the same id
     /// takes precedence.
     /// </summary>
-    private static IReadOnlyList<SecsGemReportDefinition> GetBuiltInPhase3Reports()
+    private static IReadOnlyList<SecsGemReportDefinition> GetBuiltInReports()
     {
         return
         [
@@ -318,7 +316,7 @@ public sealed class SecsGemModelCatalog : ISecsGemModelCatalog
     /// Each event links through RptId to one built-in report, since LinkedReportIdsText is left
     /// blank.
     /// </summary>
-    private static IReadOnlyList<SecsGemEventDefinition> GetBuiltInPhase3Events()
+    private static IReadOnlyList<SecsGemEventDefinition> GetBuiltInEvents()
     {
         return
         [

@@ -71,7 +71,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
         // a built-in runtime variable. The result is sorted by Vid.
         return staticVariables
             .Concat(dataVariables)
-            .Concat(GetBuiltInPhase3Variables())
+            .Concat(GetBuiltInVariables())
             .GroupBy(static variable => variable.Vid)
             .Select(static group => group.First())
             .OrderBy(static variable => variable.Vid)
@@ -117,7 +117,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
         // built-ins, so First lets a configured report replace a built-in one with the same id.
         var staticReports = _settingsService.LoadReportDefinitions()
             .Where(static definition => definition.RptId is >= 6000 and <= 6999)
-            .Concat(GetBuiltInPhase3Reports())
+            .Concat(GetBuiltInReports())
             .GroupBy(static definition => definition.RptId)
             .Select(static group => group.First());
         // A null host state contributes no dynamic reports.
@@ -148,7 +148,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
         // Configured events precede built-ins, so a configured CeId shadows the built-in event
         // with that id.
         return _settingsService.LoadEventDefinitions()
-            .Concat(GetBuiltInPhase3Events())
+            .Concat(GetBuiltInEvents())
             .GroupBy(static definition => definition.CeId)
             .Select(static group => group.First())
             .Select(definition =>
@@ -234,7 +234,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
             return string.Empty;
         }
 
-        // These cases must stay in step with GetBuiltInPhase3Variables. A runtime Vid without a
+        // These cases must stay in step with GetBuiltInVariables. A runtime Vid without a
         // case here reports an empty string.
         return vid switch
         {
@@ -265,7 +265,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
     /// Built-in runtime variables 2000 to 2018 are added after configured ones, so a configured
     /// entry with the same Vid hides one of them.
     /// </summary>
-    private static IReadOnlyList<SecsGemVariableModel> GetBuiltInPhase3Variables()
+    private static IReadOnlyList<SecsGemVariableModel> GetBuiltInVariables()
     {
         return new[]
         {
@@ -318,7 +318,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
     /// Built-in report ids 6100 to 6103 fall inside the 6000 to 6999 window, and their variable
     /// lists refer only to the built-in runtime Vids 2000 to 2018.
     /// </summary>
-    private static IReadOnlyList<SecsGemReportDefinition> GetBuiltInPhase3Reports()
+    private static IReadOnlyList<SecsGemReportDefinition> GetBuiltInReports()
     {
         return new[]
         {
@@ -353,7 +353,7 @@ public sealed class SecsGemModelRepository : ISecsGemModelRepository
     /// Built-in events set no LinkedReportIdsText, so each links to the single report in its RptId.
     /// All of them use DataId 1.
     /// </summary>
-    private static IReadOnlyList<SecsGemEventDefinition> GetBuiltInPhase3Events()
+    private static IReadOnlyList<SecsGemEventDefinition> GetBuiltInEvents()
     {
         return new[]
         {
