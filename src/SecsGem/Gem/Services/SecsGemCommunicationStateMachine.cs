@@ -1,6 +1,7 @@
 using BRAVANIA.SecsGem.Gem.Abstractions;
 using BRAVANIA.SecsGem.Gem.Definitions;
 using BRAVANIA.SecsGem.Gem.Models;
+using BRAVANIA.SecsGem.Gem.Standards;
 using BRAVANIA.SecsGem.Hsms;
 using BRAVANIA.SecsGem.Secs2;
 using Stateless;
@@ -229,7 +230,7 @@ public sealed class SecsGemCommunicationStateMachine : IDisposable
             var commack = ReadCommack(reply);
             // A null COMMACK (wrong function, empty body, nested list or no data) counts as
             // failure, just like a non-zero code.
-            succeeded = commack == 0;
+            succeeded = commack == GemStandard.Commack.Accepted;
             RaiseDiagnostic(
                 succeeded ? SecsGemDiagnosticLevel.Info : SecsGemDiagnosticLevel.Warning,
                 succeeded ? "收到 S1F14 COMMACK=0，建立通信成功" : "S1F14 未接受建立通信请求",

@@ -1,5 +1,6 @@
 using BRAVANIA.SecsGem.Gem.Abstractions;
 using BRAVANIA.SecsGem.Gem.Models;
+using BRAVANIA.SecsGem.Gem.Standards;
 using BRAVANIA.SecsGem.Hsms;
 using BRAVANIA.SecsGem.Secs2;
 using Stateless;
@@ -182,11 +183,11 @@ public sealed class SecsGemControlStateMachine
                 // Saved so that a later S1F17 restores the same Local or Remote sub-state.
                 _onlineStateBeforeHostOffline = _state;
                 _stateMachine.Fire(Trigger.HostRequestOffline);
-                return 0;
+                return GemStandard.OfflineAck.Accepted;
             }
 
             // This also covers AttemptOnline and HostOffline, not only EquipmentOffline.
-            return 2; // OFLACK=2：设备已离线
+            return GemStandard.OfflineAck.AlreadyOffline; // OFLACK=2：设备已离线
         }
     }
 
@@ -197,18 +198,18 @@ public sealed class SecsGemControlStateMachine
         {
             if (_state is GemControlStateDetail.OnlineLocal or GemControlStateDetail.OnlineRemote)
             {
-                return 2;
+                return GemStandard.OnlineAck.AlreadyOnline;
             }
 
             if (_state == GemControlStateDetail.HostOffline)
             {
                 _stateMachine.Fire(Trigger.HostRequestOnline);
-                return 0;
+                return GemStandard.OnlineAck.Accepted;
             }
 
             // EquipmentOffline and AttemptOnline refuse host-requested online. Only the operator
             // can leave EquipmentOffline.
-            return 1;
+            return GemStandard.OnlineAck.Denied;
         }
     }
 

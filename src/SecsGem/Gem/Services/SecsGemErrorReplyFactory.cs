@@ -58,7 +58,7 @@ public sealed class SecsGemErrorReplyFactory
     {
         // The S9 body is the offending message's 10-byte header as binary, so the buffer is
         // exactly header length; WriteTo must fill all ten bytes or trailing zeros are sent.
-        Span<byte> content = stackalloc byte[10];
+        Span<byte> content = stackalloc byte[SecsHeader.Length];
         offendingHeader.WriteTo(content);
         // The reply keeps the offending device id and system bytes and clears the W-bit, so the
         // host can match it to its request and never answers it.

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using BRAVANIA.SecsGem.Gem.Abstractions;
 using BRAVANIA.SecsGem.Gem.Definitions;
 using BRAVANIA.SecsGem.Gem.Models;
+using BRAVANIA.SecsGem.Gem.Standards;
 using BRAVANIA.SecsGem.Hsms;
 using BRAVANIA.SecsGem.Secs2;
 
@@ -35,21 +36,21 @@ public sealed class SecsGemMessageSender : ISecsGemMessageSender
 
     public SecsMessage CreateEventReport(uint dataId, uint collectionEventId, uint reportId, string variablesText, bool waitBit = false)
     {
-        if (_modelRepository is not null && _modelRepository.TryGetCollectionEvent(collectionEventId, out var cedDefinition, _hostDynamicState))
+        if (_modelRepository is not null && _modelRepository.TryGetCollectionEvent(collectionEventId, out var collectionEvent, _hostDynamicState))
         {
             // When the event has linked reports, those replace the caller's reportId, and the
             // values are read from the model. variablesText is used only when the repository does
             // not know the event.
-            var reportIds = cedDefinition.LinkedRptIds.Count > 0 ? cedDefinition.LinkedRptIds : [reportId];
+            var reportIds = collectionEvent.LinkedRptIds.Count > 0 ? collectionEvent.LinkedRptIds : [reportId];
             // A disabled event is rejected before any report or variable is read, so nothing is
             // evaluated for it.
-            if (!cedDefinition.Enabled)
+            if (!collectionEvent.Enabled)
                 throw new InvalidOperationException($"CEID {collectionEventId} 未启用，不能发送 S6F11。");
 
             var reportItems = reportIds.Select(CreateReportItem).ToArray();
             // A dataId of zero means "use the configured DATAID". For example, 0 with a configured
             // 12 sends 12, while 5 sends 5.
-            var actualDataId = dataId == 0 ? cedDefinition.DataId : dataId;
+            var actualDataId = dataId == 0 ? collectionEvent.DataId : dataId;
             return CreateMessage(6, 11, waitBit,
                 SecsItem.List(
                     SecsItem.U4(actualDataId),
@@ -75,7 +76,7 @@ public sealed class SecsGemMessageSender : ISecsGemMessageSender
         }
         // ALCD bit 8 set (0x80) marks the alarm as set, and zero marks it cleared. Any alarm
         // category bits are left at zero.
-        byte alcd = isSet ? (byte)0x80 : (byte)0x00;
+        byte alcd = isSet ? GemStandard.Alarm.Set : GemStandard.Alarm.Clear;
         var body = SecsItem.List(SecsItem.Binary(alcd), SecsItem.U4(alarmId), SecsItem.Ascii(alarmText ?? string.Empty));
         return CreateMessage(5, 1, waitBit, body);
     }
@@ -251,10 +252,10 @@ public sealed class SecsGemMessageSender : ISecsGemMessageSender
         return item;
     }
 
-    private static System.Collections.Generic.IEnumerable<string> SplitLines(string? text)
+    private static IEnumerable<string> SplitLines(string? text)
         => SplitBodyLines(text).Select(line => line.Text);
 
-    private static System.Collections.Generic.IEnumerable<BodyLine> SplitBodyLines(string? text)
+    private static IEnumerable<BodyLine> SplitBodyLines(string? text)
     {
         foreach (var raw in (text ?? string.Empty).Split(['\r', '\n'], StringSplitOptions.RemoveEmptyEntries))
         {
@@ -271,7 +272,7 @@ public sealed class SecsGemMessageSender : ISecsGemMessageSender
     /// than itself, and each child advances index past its own subtree. Indent is a raw count of
     /// leading whitespace characters, so a tab and a space weigh the same.
     /// </summary>
-    private static SecsItem ParseIndentedItem(System.Collections.Generic.IReadOnlyList<BodyLine> lines, ref int index)
+    private static SecsItem ParseIndentedItem(IReadOnlyList<BodyLine> lines, ref int index)
     {
         var current = lines[index];
         if (!IsListMarker(current.Text))
@@ -281,7 +282,7 @@ public sealed class SecsGemMessageSender : ISecsGemMessageSender
         }
 
         index++;
-        var children = new System.Collections.Generic.List<SecsItem>();
+        var children = new List<SecsItem>();
         while (index < lines.Count && lines[index].Indent > current.Indent)
             children.Add(ParseIndentedItem(lines, ref index));
         return SecsItem.List(children.ToArray());

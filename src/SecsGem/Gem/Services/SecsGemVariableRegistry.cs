@@ -1,5 +1,6 @@
 using BRAVANIA.SecsGem.Gem.Abstractions;
 using BRAVANIA.SecsGem.Gem.Definitions;
+using BRAVANIA.SecsGem.Gem.Standards;
 using BRAVANIA.SecsGem.Secs2;
 using System;
 using System.Collections.Generic;
@@ -68,12 +69,12 @@ public sealed class SecsGemVariableRegistry : ISecsGemVariableRegistry
         {
             // Result codes: 2 for an unknown SVID, 1 for a read-only variable, 3 for a value that
             // cannot be converted, and 0 for an accepted value with its normalized text.
-            return new SecsGemVariableWriteResult(2, null);
+            return new SecsGemVariableWriteResult(GemStandard.VariableWriteAck.UnknownSvid, null);
         }
 
         if (!definition.Writable)
         {
-            return new SecsGemVariableWriteResult(1, null);
+            return new SecsGemVariableWriteResult(GemStandard.VariableWriteAck.Denied, null);
         }
 
         try
@@ -82,15 +83,15 @@ public sealed class SecsGemVariableRegistry : ISecsGemVariableRegistry
             // is refused before commit. The text is what gets stored.
             var text = SecsGemVariableValueConverter.ToText(variable.Type, value);
             SecsGemVariableValueConverter.ToSecsItem(variable.Type, text);
-            return new SecsGemVariableWriteResult(0, text);
+            return new SecsGemVariableWriteResult(GemStandard.VariableWriteAck.Accepted, text);
         }
         catch (FormatException)
         {
-            return new SecsGemVariableWriteResult(3, null);
+            return new SecsGemVariableWriteResult(GemStandard.VariableWriteAck.InvalidValue, null);
         }
         catch (OverflowException)
         {
-            return new SecsGemVariableWriteResult(3, null);
+            return new SecsGemVariableWriteResult(GemStandard.VariableWriteAck.InvalidValue, null);
         }
     }
     /// <summary>
