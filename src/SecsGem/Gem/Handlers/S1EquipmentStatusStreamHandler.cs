@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,6 +9,7 @@ using BRAVANIA.SecsGem.Gem.Abstractions;
 using BRAVANIA.SecsGem.Gem.Definitions;
 using BRAVANIA.SecsGem.Gem.Models;
 using BRAVANIA.SecsGem.Gem.Services;
+using BRAVANIA.SecsGem.Gem.Standards;
 using BRAVANIA.SecsGem.Hsms;
 using BRAVANIA.SecsGem.Secs2;
 
@@ -148,7 +150,7 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
             SecsGemVariableWriteResult result = _variableRegistry.ValidateWrite(id, item.Items[1]);
             // A nonzero ack from validation is returned as-is; a zero ack without a value is also
             // treated as failure and returns 0.
-            if (result.Ack != 0 || result.Value is null)
+            if (result.Ack != GemStandard.VariableWriteAck.Accepted || result.Value is null)
             {
                 return SecsItem.Binary(result.Ack);
             }
@@ -166,7 +168,7 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
             }
         }
 
-        return SecsItem.Binary(0);
+        return SecsItem.Binary(GemStandard.VariableWriteAck.Accepted);
     }
 
     private SecsItem CreateS1F12Body(SecsItem? requestBody)
@@ -197,7 +199,7 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
         // ack is always 0.
         _sessionState?.SetCommunicationState(GemCommunicationState.Communicating);
         return SecsItem.List(
-            SecsItem.Binary(0),
+            SecsItem.Binary(GemStandard.Commack.Accepted),
             SecsItem.List(
                 SecsItem.Ascii(options.Mdln),
                 SecsItem.Ascii(options.SoftRev)));
@@ -212,7 +214,7 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
             return SecsItem.Binary(_controlStateMachine.AcknowledgeHostRequestOffline());
         }
 
-        return CreateControlModeReply(GemControlMode.Offline, 2, "收到 Host 离线请求");
+        return CreateControlModeReply(GemControlMode.Offline, GemStandard.OfflineAck.AlreadyOffline, "收到 Host 离线请求");
     }
 
     private SecsItem CreateHostRequestOnlineReply()
@@ -222,7 +224,7 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
             return SecsItem.Binary(_controlStateMachine.AcknowledgeHostRequestOnline());
         }
 
-        return CreateControlModeReply(GemControlMode.OnlineRemote, 2, "收到 Host 在线请求");
+        return CreateControlModeReply(GemControlMode.OnlineRemote, GemStandard.OnlineAck.AlreadyOnline, "收到 Host 在线请求");
     }
 
     private SecsItem CreateControlModeReply(GemControlMode mode, byte alreadyAck, string reason)
@@ -323,7 +325,7 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
         for (var i = 0; i < values.Length; i++)
         {
             // SECS-II numeric data is big-endian, so bytes 0x01 0x02 read as 258.
-            values[i] = System.Buffers.Binary.BinaryPrimitives.ReadUInt16BigEndian(data.AsSpan(i * 2, 2));
+            values[i] = BinaryPrimitives.ReadUInt16BigEndian(data.AsSpan(i * 2, 2));
         }
 
         return values;
@@ -334,7 +336,7 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
         var values = new uint[data.Length / 4];
         for (var i = 0; i < values.Length; i++)
         {
-            values[i] = System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(i * 4, 4));
+            values[i] = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(i * 4, 4));
         }
 
         return values;
@@ -345,7 +347,7 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
         var values = new uint[data.Length / 2];
         for (var i = 0; i < values.Length; i++)
         {
-            values[i] = checked((uint)System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(data.AsSpan(i * 2, 2)));
+            values[i] = checked((uint)BinaryPrimitives.ReadInt16BigEndian(data.AsSpan(i * 2, 2)));
         }
 
         return values;
@@ -356,7 +358,7 @@ public sealed class S1EquipmentStatusStreamHandler : ISecsStreamHandler, ISecsGe
         var values = new uint[data.Length / 4];
         for (var i = 0; i < values.Length; i++)
         {
-            values[i] = checked((uint)System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(i * 4, 4)));
+            values[i] = checked((uint)BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(i * 4, 4)));
         }
 
         return values;

@@ -1,6 +1,7 @@
 using BRAVANIA.SecsGem.Gem.Abstractions;
 using BRAVANIA.SecsGem.Gem.Definitions;
 using BRAVANIA.SecsGem.Gem.Models;
+using BRAVANIA.SecsGem.Gem.Standards;
 using BRAVANIA.SecsGem.Secs2;
 using System.Buffers.Binary;
 
@@ -58,7 +59,7 @@ public sealed class S5AlarmStreamHandler : ISecsStreamHandler
             || !requestBody.IsList
             || requestBody.Items.Count != 2)
         {
-            return SecsItem.Binary([1]);
+            return SecsItem.Binary([GemStandard.EnableAlarmAck.Denied]);
         }
 
         // ALED is a one-byte binary item; the integer forms are read too. Any nonzero value
@@ -77,12 +78,12 @@ public sealed class S5AlarmStreamHandler : ISecsStreamHandler
         // request with status 2 and nothing changes.
         if (requestedAlids.Any(alid => !knownAlids.Contains(alid)))
         {
-            return SecsItem.Binary([2]);
+            return SecsItem.Binary([GemStandard.EnableAlarmAck.UnknownAlarm]);
         }
 
         // With no dynamic state the reply is still 0, even though nothing was stored.
         _hostDynamicState?.SetAlarmEnabled(requestedAlids, enable);
-        return SecsItem.Binary([0]);
+        return SecsItem.Binary([GemStandard.EnableAlarmAck.Accepted]);
     }
 
     private SecsItem CreateS5F6Body(SecsItem? requestBody, bool enabledOnly)

@@ -101,7 +101,7 @@ public sealed class S7ProcessProgramStreamHandler : ISecsStreamHandler, ISecsGem
         // upload's byte count. Without a host dynamic state nothing is recorded, and the F1 is
         // still acknowledged.
         _hostDynamicState?.RegisterPendingProcessProgramUpload(ppid, length);
-        return SecsItem.Binary([0]);
+        return SecsItem.Binary([ProcessProgramAckAccepted]);
     }
 
     private async Task<SecsItem> CreateS7F4BodyAsync(SecsItem? requestBody, CancellationToken cancellationToken)
@@ -136,7 +136,7 @@ public sealed class S7ProcessProgramStreamHandler : ISecsStreamHandler, ISecsGem
             return SecsItem.Binary([ProcessProgramAckStorageError]);
         }
         _raiseDiagnostic?.Invoke(SecsGemDiagnosticLevel.Success, SecsGemDiagnosticDirection.Inbound, "收到 S7F3 配方上传", $"PPID={ppid}, Length={programBody.Length}");
-        return SecsItem.Binary([0]);
+        return SecsItem.Binary([ProcessProgramAckAccepted]);
     }
 
     private async Task<SecsItem> CreateS7F24BodyAsync(SecsItem? requestBody, CancellationToken cancellationToken)
@@ -160,7 +160,7 @@ public sealed class S7ProcessProgramStreamHandler : ISecsStreamHandler, ISecsGem
             return SecsItem.Binary([ProcessProgramAckStorageError]);
         }
         _raiseDiagnostic?.Invoke(SecsGemDiagnosticLevel.Success, SecsGemDiagnosticDirection.Inbound, "收到 S7F23 格式化配方上传", $"PPID={ppid}, Length={programBody.Length}");
-        return SecsItem.Binary([0]);
+        return SecsItem.Binary([ProcessProgramAckAccepted]);
     }
 
     private async Task<SecsItem> CreateS7F6BodyAsync(SecsItem? requestBody, CancellationToken cancellationToken)
@@ -208,7 +208,7 @@ public sealed class S7ProcessProgramStreamHandler : ISecsStreamHandler, ISecsGem
             return SecsItem.Binary([ProcessProgramAckStorageError]);
         }
         _raiseDiagnostic?.Invoke(SecsGemDiagnosticLevel.Success, SecsGemDiagnosticDirection.Inbound, "收到 S7F17 配方删除", "PPID=" + string.Join(",", ppids));
-        return SecsItem.Binary([0]);
+        return SecsItem.Binary([ProcessProgramAckAccepted]);
     }
 
     private async Task<SecsItem> CreateS7F26BodyAsync(SecsItem? requestBody, CancellationToken cancellationToken)
