@@ -66,7 +66,7 @@ public sealed class PlcClientFactory
 
     private static IReadWriteNet CreateSiemensClient(SiemensPLCS plcType, PlcConnectionOptions options)
     {
-        var client = new SiemensS7Net(plcType, options.Host)
+        return new SiemensS7Net(plcType, options.Host)
         {
             Port = options.Port,
             ConnectTimeOut = options.ConnectTimeoutMs,
@@ -74,177 +74,160 @@ public sealed class PlcClientFactory
             Rack = (byte)Math.Max(0, options.Rack),
             Slot = (byte)Math.Max(0, options.Slot)
         };
-        return client;
     }
 
     private static IReadWriteNet CreateMitsubishiMcBinaryClient(PlcConnectionOptions options)
     {
-        var client = new MelsecMcNet(options.Host, options.Port)
+        return new MelsecMcNet(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs,
             TargetIOStation = (ushort)Math.Max(0, options.Station)
         };
-        return client;
     }
 
     private static IReadWriteNet CreateMitsubishiMcAsciiClient(PlcConnectionOptions options)
     {
-        var client = new MelsecMcAsciiNet(options.Host, options.Port)
+        return new MelsecMcAsciiNet(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs,
             TargetIOStation = (ushort)Math.Max(0, options.Station)
         };
-        return client;
     }
 
     private static IReadWriteNet CreateMitsubishiA1EBinaryClient(PlcConnectionOptions options)
     {
-        var client = new MelsecA1ENet(options.Host, options.Port)
+        return new MelsecA1ENet(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs,
             PLCNumber = (byte)Math.Max(0, Math.Min(255, options.Station))
         };
-        return client;
     }
 
     private static IReadWriteNet CreateMitsubishiA1EAsciiClient(PlcConnectionOptions options)
     {
-        var client = new MelsecA1EAsciiNet(options.Host, options.Port)
+        return new MelsecA1EAsciiNet(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs,
             PLCNumber = (byte)Math.Max(0, Math.Min(255, options.Station))
         };
-        return client;
     }
 
     private static IReadWriteNet CreateMitsubishiA3CClient(PlcConnectionOptions options)
     {
-        var client = new MelsecA3CNetOverTcp(options.Host, options.Port)
+        return new MelsecA3CNetOverTcp(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs,
             Station = (byte)Math.Max(0, Math.Min(255, options.Station))
         };
-        return client;
     }
 
     private static IReadWriteNet CreateOmronFinsClient(PlcConnectionOptions options)
     {
-        var client = new OmronFinsNet(options.Host, options.Port)
+        return new OmronFinsNet(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs,
             PlcType = Enum.TryParse<OmronPlcType>(options.CpuType, true, out var type) ? type : OmronPlcType.CSCJ
         };
-        return client;
     }
 
     private static IReadWriteNet CreateOmronCipClient(PlcConnectionOptions options)
     {
-        var client = new OmronCipNet(options.Host, options.Port)
+        return new OmronCipNet(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs
         };
-        return client;
     }
 
     private static IReadWriteNet CreateKeyenceClient(PlcConnectionOptions options)
     {
-        var client = new KeyenceMcNet(options.Host, options.Port)
+        return new KeyenceMcNet(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs
         };
-        return client;
     }
 
     private static IReadWriteNet CreatePanasonicClient(PlcConnectionOptions options)
     {
-        var client = new PanasonicMcNet(options.Host, options.Port)
+        return new PanasonicMcNet(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs
         };
-        return client;
     }
 
     private static IReadWriteNet CreateDeltaClient(PlcConnectionOptions options)
     {
-        var client = new DeltaTcpNet(options.Host, options.Port, (byte)Math.Max(0, options.Station))
+        return new DeltaTcpNet(options.Host, options.Port, (byte)Math.Max(0, options.Station))
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs
         };
-        return client;
     }
 
     private static IReadWriteNet CreateXinJeClient(XinJESeries series, PlcConnectionOptions options)
     {
-        var client = new XinJETcpNet(series, options.Host, options.Port, (byte)Math.Max(0, options.Station))
+        return new XinJETcpNet(series, options.Host, options.Port, (byte)Math.Max(0, options.Station))
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs
         };
-        return client;
     }
 
     private static IReadWriteNet CreateInovanceClient(InovanceSeries series, PlcConnectionOptions options)
     {
-        var client = new InovanceTcpNet(series, options.Host, options.Port, (byte)Math.Max(0, options.Station))
+        return new InovanceTcpNet(series, options.Host, options.Port, (byte)Math.Max(0, options.Station))
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs
         };
-        return client;
     }
 
     private static IReadWriteNet CreateLsClient(PlcConnectionOptions options)
     {
-        var client = new LSFastEnet(options.Host, options.Port)
+        return new LSFastEnet(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs,
             SetCpuType = options.CpuType,
             SlotNo = (byte)Math.Max(0, options.Slot)
         };
-        return client;
     }
 
     private static IReadWriteNet CreateYokogawaClient(PlcConnectionOptions options)
     {
-        var client = new YokogawaLinkTcp(options.Host, options.Port)
+        return new YokogawaLinkTcp(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs,
             CpuNumber = (byte)Math.Max(0, options.Station)
         };
-        return client;
     }
 
     private static IReadWriteNet CreateFujiSphClient(PlcConnectionOptions options)
     {
-        var client = new FujiSPHNet(options.Host, options.Port)
+        return new FujiSPHNet(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs,
             ConnectionID = (byte)Math.Max(0, options.Station)
         };
-        return client;
     }
 
     private static IReadWriteNet CreateFujiSpbClient(PlcConnectionOptions options)
     {
-        var client = new FujiSPBOverTcp(options.Host, options.Port)
+        return new FujiSPBOverTcp(options.Host, options.Port)
         {
             ConnectTimeOut = options.ConnectTimeoutMs,
             ReceiveTimeOut = options.ReceiveTimeoutMs,
             Station = (byte)Math.Max(0, options.Station)
         };
-        return client;
     }
 }

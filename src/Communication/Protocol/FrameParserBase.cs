@@ -396,7 +396,7 @@ public class LengthPrefixFrameParser : FrameParserBase
     {
         // Example: bytes 01 02 read as 0x0102 = 258 in big-endian and as 0x0201 = 513 in
         // little-endian.
-        int result = _lengthFieldSize switch
+        return _lengthFieldSize switch
         {
             1 => buffer[0],
             2 => _bigEndian ? (buffer[0] << 8) | buffer[1] : buffer[0] | (buffer[1] << 8),
@@ -405,7 +405,6 @@ public class LengthPrefixFrameParser : FrameParserBase
                 : buffer[0] | (buffer[1] << 8) | (buffer[2] << 16) | (buffer[3] << 24),
             _ => throw new InvalidOperationException()
         };
-        return result;
     }
 
     private void WriteLength(Span<byte> buffer, int length)
