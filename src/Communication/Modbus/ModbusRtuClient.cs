@@ -256,7 +256,7 @@ public class ModbusRtuClient : ICommunicationChannel, IModbusChannel
             () =>
             {
                 // The "x=" prefix picks the input register function instead of holding registers.
-                // Without it, the read at line 207 and this one would hit the same table.
+                // Without it, this read would hit the same table as the holding register read above.
                 var result = _master!.Read($"x=4;{startAddress}", numberOfPoints);
                 if (!result.IsSuccess) throw new InvalidOperationException(result.Message);
                 return BytesToUInt16Array(result.Content);
@@ -457,32 +457,32 @@ public class ModbusRtuClient : ICommunicationChannel, IModbusChannel
         // A null value is written as "0", so a null Bool writes false and a null numeric writes
         // zero. Parsing uses the current culture, and bad text throws FormatException before
         // anything is sent.
-        var v = rawValue?.ToString() ?? "0";
+        var text = rawValue?.ToString() ?? "0";
         HslCommunication.OperateResult result;
         switch (dataType)
         {
             case "Bool":
                 // Only "1" or "true" in any case count as true. Any other text, including "yes" or
                 // "on", writes false.
-                bool bVal = v == "1" || string.Equals(v, "True", StringComparison.OrdinalIgnoreCase);
-                result = _master!.Write(address, bVal);
+                bool boolValue = text == "1" || string.Equals(text, "True", StringComparison.OrdinalIgnoreCase);
+                result = _master!.Write(address, boolValue);
                 break;
             case "Int":
-                result = _master!.Write(address, short.Parse(v));
+                result = _master!.Write(address, short.Parse(text));
                 break;
             case "DInt":
-                result = _master!.Write(address, int.Parse(v));
+                result = _master!.Write(address, int.Parse(text));
                 break;
             case "Real":
-                result = _master!.Write(address, float.Parse(v));
+                result = _master!.Write(address, float.Parse(text));
                 break;
             case "String":
-                result = _master!.Write(address, v);
+                result = _master!.Write(address, text);
                 break;
             default:
                 // An unrecognized type name falls back to a 16-bit integer write. A value outside
                 // the short range throws OverflowException.
-                result = _master!.Write(address, short.Parse(v));
+                result = _master!.Write(address, short.Parse(text));
                 break;
         }
         if (!result.IsSuccess) throw new InvalidOperationException("Modbus write failed: " + result.Message);
