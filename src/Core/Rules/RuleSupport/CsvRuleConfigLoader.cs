@@ -69,15 +69,15 @@ public static class CsvRuleConfigLoader
         {
             // Trimming before the header test means indented comments and headers are still
             // skipped.
-            string t = line?.Trim() ?? string.Empty;
-            if (CsvLineParser.IsCommentOrHeader(t, headerColumnName))
+            string trimmedLine = line?.Trim() ?? string.Empty;
+            if (CsvLineParser.IsCommentOrHeader(trimmedLine, headerColumnName))
             {
                 continue;
             }
 
             // Split runs outside the try, so only rowFactory failures are counted and logged per
             // row.
-            List<string> parts = CsvLineParser.Split(t);
+            List<string> parts = CsvLineParser.Split(trimmedLine);
             try
             {
                 TRule? item = rowFactory(parts);
@@ -95,7 +95,7 @@ public static class CsvRuleConfigLoader
             catch (Exception ex)
             {
                 badLineCount++;
-                logger?.Warn($"[{logTag}] CSV 行解析异常已跳过: {t}, {ex.Message}");
+                logger?.Warn($"[{logTag}] CSV 行解析异常已跳过: {trimmedLine}, {ex.Message}");
             }
         }
 
