@@ -123,46 +123,46 @@ public static class MonitorRuleCatalogValidator
 
     // 硬件引用解析（IO 端点键或轴引用）
     private static void ValidateHardware(
-        string id, string cid, MonitorCondition condition, Func<string, bool>? hardwareExists, List<MonitorRuleValidationIssue> issues)
+        string ruleId, string cid, MonitorCondition condition, Func<string, bool>? hardwareExists, List<MonitorRuleValidationIssue> issues)
     {
         var reference = condition.Hardware?.Trim() ?? string.Empty;
         if (string.IsNullOrEmpty(reference))
         {
-            issues.Add(Error(id, "ConditionHardwareRequired", $"条件 '{cid}' 未选择硬件资源，运行期会被静默跳过。"));
+            issues.Add(Error(ruleId, "ConditionHardwareRequired", $"条件 '{cid}' 未选择硬件资源，运行期会被静默跳过。"));
             return;
         }
         // The IO key form is tried first. TryParseAxisRef accepts any non-blank text, so trying it
         // first would swallow every IO key.
         if (TryParseResourceKey(reference, out _, out _))
         {
-            ValidateIoEndpoint(id, cid, reference, hardwareExists, issues);
+            ValidateIoEndpoint(ruleId, cid, reference, hardwareExists, issues);
             return;
         }
         if (TryParseAxisRef(reference, out _))
         {
-            ValidateAxisHardware(id, cid, reference, hardwareExists, issues);
+            ValidateAxisHardware(ruleId, cid, reference, hardwareExists, issues);
             return;
         }
         // Only reachable for blank text, which was already rejected above, because TryParseAxisRef
         // accepts anything non-blank.
-        issues.Add(Error(id, "ConditionHardwareInvalid", $"条件 '{cid}' 硬件引用 '{reference}' 无法解析（IO 须为 DI|DO|AI|AO:path，轴须为 Axis ResourceRef）。"));
+        issues.Add(Error(ruleId, "ConditionHardwareInvalid", $"条件 '{cid}' 硬件引用 '{reference}' 无法解析（IO 须为 DI|DO|AI|AO:path，轴须为 Axis ResourceRef）。"));
     }
 
     private static void ValidateIoEndpoint(
-        string id, string cid, string text, Func<string, bool>? hardwareExists, List<MonitorRuleValidationIssue> issues)
+        string ruleId, string cid, string text, Func<string, bool>? hardwareExists, List<MonitorRuleValidationIssue> issues)
     {
-        // The untrimmed-then-trimmed reference is passed as-is, so the lookup must accept the full
+        // The trimmed reference is passed whole, so the lookup must accept the full
         // "DI:path" form.
         if (hardwareExists is not null && !hardwareExists(text))
-            issues.Add(Error(id, "ConditionHardwareNotFound", $"条件 '{cid}' 端点路径 '{text}' 在裸端点目录中不存在。"));
+            issues.Add(Error(ruleId, "ConditionHardwareNotFound", $"条件 '{cid}' 端点路径 '{text}' 在裸端点目录中不存在。"));
     }
 
     private static void ValidateAxisHardware(
-        string id, string cid, string text, Func<string, bool>? hardwareExists, List<MonitorRuleValidationIssue> issues)
+        string ruleId, string cid, string text, Func<string, bool>? hardwareExists, List<MonitorRuleValidationIssue> issues)
     {
         // 工程化 ID（FAC-0003/RC=01/SL=01）在设备目录中须存在（槽位被删/改 → 监控断链静默漏报）
         if (hardwareExists is not null && !hardwareExists(text))
-            issues.Add(Error(id, "ConditionHardwareNotFound", $"条件 '{cid}' 轴引用 '{text}' 在设备目录中不存在（槽位被删/改）。"));
+            issues.Add(Error(ruleId, "ConditionHardwareNotFound", $"条件 '{cid}' 轴引用 '{text}' 在设备目录中不存在（槽位被删/改）。"));
     }
 
     /// <summary>轴引用（Axis ResourceRef，bare path）→ 规范化路径。</summary>
@@ -179,14 +179,14 @@ public static class MonitorRuleCatalogValidator
         key = string.Empty;
         if (string.IsNullOrEmpty(text))
             return false;
-        var idx = text.IndexOf(':');
+        var colonIndex = text.IndexOf(':');
         // Rejects a leading colon (empty kind) and a trailing colon (empty path). Only the first
         // colon splits, so "DI:a:b" gives key "a:b".
-        if (idx <= 0 || idx == text.Length - 1)
+        if (colonIndex <= 0 || colonIndex == text.Length - 1)
             return false;
         // The kind is case-insensitive: " di :x" parses as kind "DI", key "x".
-        kind = text[..idx].Trim().ToUpperInvariant();
-        key = text[(idx + 1)..].Trim();
+        kind = text[..colonIndex].Trim().ToUpperInvariant();
+        key = text[(colonIndex + 1)..].Trim();
         // kind and key stay filled even when this returns false for an unknown prefix such as
         // "XX:path".
         return (kind is "DI" or "DO" or "AI" or "AO") && key.Length > 0;
