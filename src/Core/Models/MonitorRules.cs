@@ -115,7 +115,7 @@ public sealed class MonitorCondition
     public double Precision { get; set; } = 0.001;
 }
 
-/// <summary>安全反应（意图）===</summary>
+/// <summary>安全反应（意图）</summary>
 public sealed class SafetyReaction
 {
     /// <summary>
@@ -125,7 +125,7 @@ public sealed class SafetyReaction
     public string Message { get; set; } = string.Empty;
 }
 
-/// <summary>报警反应（意图）===</summary>
+/// <summary>报警反应（意图）</summary>
 public sealed class AlarmReaction
 {
     public AlarmLevel Level { get; set; } = AlarmLevel.Info;
